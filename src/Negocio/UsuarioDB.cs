@@ -1,0 +1,37 @@
+using System.Linq;
+using Dominio;
+
+namespace Negocio
+{
+    public class UsuarioDB
+    {
+        public bool VerificarExistencia(Usuario usuario) =>
+            AccesoDatos.Listar("SELECT ID FROM Users WHERE ID = @id", d => d.Texto("ID"), "@id", usuario.ID).Count > 0;
+
+        /// <summary>Completa el usuario recibido con los datos guardados y lo devuelve.</summary>
+        public Usuario BuscarPorId(Usuario usuario)
+        {
+            AccesoDatos.Listar("SELECT * FROM Users WHERE ID = @id", d =>
+            {
+                usuario.Email = d.Texto("Email");
+                usuario.Nombre = d.Texto("Nombre");
+                usuario.Apellido = d.Texto("Apellido");
+                usuario.Imagen = d.Texto("Imagen");
+                usuario.Estado = (bool)d.Lector["Estado"];
+                return usuario;
+            }, "@id", usuario.ID).FirstOrDefault();
+            return usuario;
+        }
+
+        public bool Agregar(Usuario usuario) => AccesoDatos.Ejecutar(
+            "INSERT INTO Users (ID, Email, Nombre, Apellido, Imagen, Estado) VALUES (@id, @email, @nombre, @apellido, @imagen, @estado)",
+            "@id", usuario.ID, "@email", usuario.Email, "@nombre", usuario.Nombre ?? "", "@apellido", usuario.Apellido ?? "",
+            "@imagen", usuario.Imagen ?? "", "@estado", usuario.Estado) == 1;
+
+        /// <summary>Actualiza los datos que trae la cuenta de Google; el estado no cambia.</summary>
+        public bool ActualizarDatos(Usuario usuario) => AccesoDatos.Ejecutar(
+            "UPDATE Users SET Email = @email, Nombre = @nombre, Apellido = @apellido, Imagen = @imagen WHERE ID = @id",
+            "@id", usuario.ID, "@email", usuario.Email, "@nombre", usuario.Nombre ?? "", "@apellido", usuario.Apellido ?? "",
+            "@imagen", usuario.Imagen ?? "") == 1;
+    }
+}

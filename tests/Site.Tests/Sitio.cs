@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+
+namespace Site.Tests
+{
+    /// <summary>A browser session against the running site: GET, Web Forms postbacks and sign-in by token.</summary>
+    public class Sitio
+    {
+        public static readonly string Url = Environment.GetEnvironmentVariable("HC_URL") ?? "http://127.0.0.1:8080";
+        public static readonly string Estado = Environment.GetEnvironmentVariable("HC_STATE") ?? "";
+        public const string Admin = "100000000000000000001";
+
+        public readonly HttpClient Cliente;
+        public string Html { get; private set; } = "";
+        public string Direccion { get; private set; } = "";
+
+        public Sitio()
+        {
+            Cliente = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url) };
+        }
+
+        public string Get(string ruta) => Guardar(Cliente.GetAsync(ruta).Result);
+
+        private string Guardar(HttpResponseMessage respuesta)
+        {
+            Html = WebUtility.HtmlDecode(respuesta.Content.ReadAsStringAsync().Result);
+            Direccion = respuesta.RequestMessage!.RequestUri!.PathAndQuery;
+            return Html;
+        }
+
+        /// <summary>Posts the current page's form back, with the given fields (by control ID) changed.</summary>
+        public string PostBack(string? boton, Dictionary<string, string>? cambios = null, string? eventTarget = null,
+            (string control, string archivo, byte[] datos, string tipo)[]? archivos = null)
+        {
+            var campos = Campos();
+            foreach (var (id, valor) in cambios ?? new())
+            {
+                var nombre = Nombre(id);
+                campos.RemoveAll(c => c.Key == nombre);
+                foreach (var v in valor.Split('\n')) campos.Add(new(nombre, v));
+            }
+            if (boton != null) campos.Add(new(Nombre(boton), "x"));
+            campos.RemoveAll(c => c.Key == "__EVENTTARGET");
+            campos.Add(new("__EVENTTARGET", eventTarget == null ? "" : Nombre(eventTarget)));
+            var formulario = new MultipartFormDataContent();
+            foreach (var c in campos) formulario.Add(new StringContent(c.Value, Encoding.UTF8), c.Key);
+            foreach (var a in archivos ?? Array.Empty<(string, string, byte[], string)>())
+            {
+                var contenido = new ByteArrayContent(a.datos);
+                contenido.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(a.tipo);
+                formulario.Add(contenido, Nombre(a.control), a.archivo);
+            }
+            string accion = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;
+            var destino = new Uri(new Uri(Url + Direccion), accion);
+            return Guardar(Cliente.PostAsync(destino, formulario).Result);
+        }
+
+        /// <summary>Selects an option of an AutoPostBack list by its text and posts the change.</summary>
+        public string Elegir(string lista, string texto) =>
+            PostBack(null, new() { [lista] = ValorOpcion(lista, texto) }, eventTarget: lista);
+
+        public string ValorOpcion(string lista, string texto)
+        {
+            var select = Regex.Match(Html, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
+            return Regex.Matches(select, "<option[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)</option>").First(m => m.Groups[2].Value == texto).Groups[1].Value;
+        }
+
+        public List<string> Opciones(string lista)
+        {
+            var select = Regex.Match(Html, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
+            return Regex.Matches(select, "<option[^>]*>([^<]*)</option>").Select(m => m.Groups[1].Value).ToList();
+        }
+
+        /// <summary>Value of a hidden field or text box, by control ID.</summary>
+        public string Valor(string id) =>
+            Regex.Match(Html, $"<input[^>]*name=\"(?:[^\"]*\\$)?{id}\"[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+
+        /// <summary>Text of an element with a server ID, markup removed.</summary>
+        public string Texto(string id) =>
+            Regex.Replace(Regex.Match(Html, $"<(\\w+)[^>]*id=\"[^\"]*_{id}\"[^>]*>(.*?)</\\1>", RegexOptions.Singleline).Groups[2].Value, "<[^>]+>", "").Trim();
+
+        private string Nombre(string id)
+        {
+            var m = Regex.Match(Html, $"name=\"([^\"]*\\${Regex.Escape(id)})\"");
+            return m.Success ? m.Groups[1].Value : id;
+        }
+
+        private List<KeyValuePair<string, string>> Campos()
+        {
+            var campos = new List<KeyValuePair<string, string>>();
+            foreach (Match input in Regex.Matches(Html, "<input[^>]*>"))
+            {
+                string tag = input.Value;
+                string Atributo(string a) => Regex.Match(tag, $"\\b{a}=\"([^\"]*)\"").Groups[1].Value;
+                string tipo = Atributo("type").ToLowerInvariant();
+                if (Atributo("name") == "" || tipo is "submit" or "button" or "image" or "file") continue;
+                if (tipo is "checkbox" or "radio" && !tag.Contains("checked")) continue;
+                campos.Add(new(Atributo("name"), tipo is "checkbox" && Atributo("value") == "" ? "on" : Atributo("value")));
+            }
+            foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                var opciones = Regex.Matches(select.Groups[2].Value, "<option([^>]*)value=\"([^\"]*)\"");
+                var elegida = opciones.FirstOrDefault(o => o.Value.Contains("selected")) ?? opciones.FirstOrDefault();
+                if (elegida != null) campos.Add(new(select.Groups[1].Value, elegida.Groups[2].Value));
+            }
+            foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                campos.Add(new(area.Groups[1].Value, area.Groups[2].Value.TrimStart('\n')));
+            return campos;
+        }
+
+        /// <summary>A token for the Google sign-in stand-in, as stubs/Google.Apis.Auth/make-token.py makes.</summary>
+        public static string Token(string email, string sub, string nombre, string apellido = "Prueba")
+        {
+            string Parte(object o) => Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(o)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Parte(new { alg = "none" }) + "." + Parte(new { sub, email, given_name = nombre, family_name = apellido, picture = "" }) + ".sin-firma";
+        }
+
+        /// <summary>Signs in through MisPublicaciones.aspx?GToken=, as the login markup does.</summary>
+        public string IniciarSesion(string sub, string nombre = "Ana", string? email = null) =>
+            Get("MisPublicaciones.aspx?GToken=" + Token(email ?? $"{sub}@prueba.test", sub, nombre));
+
+        public static string CorreosEnviados() => File.ReadAllText(Path.Combine(Estado, "run", "smtp.log"));
+    }
+}
