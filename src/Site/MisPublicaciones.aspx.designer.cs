@@ -53,7 +53,7 @@ namespace Site
         protected global::System.Web.UI.WebControls.TextBox TxtContacto3;
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl div_5_form;
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl uploadForm;
-        protected global::System.Web.UI.WebControls.FileUpload imageUpload;
+        protected global::Site.SubidaArchivos imageUpload;
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl LabelImageUpload;
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl previewContainer;
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl sortable;

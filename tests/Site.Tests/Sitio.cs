@@ -46,7 +46,12 @@ namespace Site.Tests
                 campos.RemoveAll(c => c.Key == nombre);
                 foreach (var v in valor.Split('\n')) campos.Add(new(nombre, v));
             }
-            if (boton != null) campos.Add(new(Nombre(boton), "x"));
+            if (boton != null && Regex.IsMatch(Html, $"type=\"image\"[^>]*name=\"[^\"]*\\${boton}\""))
+            {
+                campos.Add(new(Nombre(boton) + ".x", "1"));
+                campos.Add(new(Nombre(boton) + ".y", "1"));
+            }
+            else if (boton != null) campos.Add(new(Nombre(boton), "x"));
             campos.RemoveAll(c => c.Key == "__EVENTTARGET");
             campos.Add(new("__EVENTTARGET", eventTarget == null ? "" : Nombre(eventTarget)));
             var formulario = new MultipartFormDataContent();
