@@ -4,7 +4,7 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build HuellasConectadas.slnx -v q -nologo || exit 1
-state=$(mktemp -d)
+state=$(mktemp -d) && chmod 755 "$state"
 cp -r src/Site "$state/site" && rm -rf "$state/site/obj" "$state/site/Multimedia"
 read -r port sqlport smtpport fcgiport < <(python3 -c '
 import socket
@@ -15,7 +15,7 @@ sed -i "s/127.0.0.1,14330/127.0.0.1,$sqlport/; s/port=\"2525\"/port=\"$smtpport\
 scripts/serve.sh "$state/site" "$state/run" "$port" "$sqlport" "$smtpport" "$fcgiport" > "$state/serve.log" 2>&1 &
 serve=$!
 for _ in $(seq 1 120); do
-    curl -s -o /dev/null "http://127.0.0.1:$port/Inicio.aspx" && break
+    curl -sf -o /dev/null "http://127.0.0.1:$port/Inicio.aspx" && break
     sleep 1
 done
 HC_URL="http://127.0.0.1:$port" HC_STATE="$state" dotnet test tests/Site.Tests --no-build -v q -nologo \

@@ -8,20 +8,10 @@ namespace Negocio
         public bool VerificarExistencia(Usuario usuario) =>
             AccesoDatos.Listar("SELECT ID FROM Users WHERE ID = @id", d => d.Texto("ID"), "@id", usuario.ID).Count > 0;
 
-        /// <summary>Completa el usuario recibido con los datos guardados y lo devuelve.</summary>
-        public Usuario BuscarPorId(Usuario usuario)
-        {
-            AccesoDatos.Listar("SELECT * FROM Users WHERE ID = @id", d =>
-            {
-                usuario.Email = d.Texto("Email");
-                usuario.Nombre = d.Texto("Nombre");
-                usuario.Apellido = d.Texto("Apellido");
-                usuario.Imagen = d.Texto("Imagen");
-                usuario.Estado = (bool)d.Lector["Estado"];
-                return usuario;
-            }, "@id", usuario.ID).FirstOrDefault();
-            return usuario;
-        }
+        /// <summary>El usuario guardado con el ID del recibido; el recibido conserva los datos nuevos de Google.</summary>
+        public Usuario BuscarPorId(Usuario usuario) => AccesoDatos.Listar("SELECT * FROM Users WHERE ID = @id",
+            d => new Usuario(d.Texto("ID"), d.Texto("Email"), d.Texto("Nombre"), d.Texto("Apellido"), d.Texto("Imagen"), (bool)d.Lector["Estado"]),
+            "@id", usuario.ID).FirstOrDefault();
 
         public bool Agregar(Usuario usuario) => AccesoDatos.Ejecutar(
             "INSERT INTO Users (ID, Email, Nombre, Apellido, Imagen, Estado) VALUES (@id, @email, @nombre, @apellido, @imagen, @estado)",

@@ -893,6 +893,7 @@ namespace Site
                             {
                                 using (var ms = new MemoryStream())
                                 {
+                                    input.Position = 0;
                                     input.CopyTo(ms);
                                     ms.Position = 0;
 
@@ -920,8 +921,6 @@ namespace Site
                         // (No es necesario guardarla, solo agregar a la lista válida)
                     }
 
-                    // Normalizar igual que en guardado
-                    imgMascota.Alternate_Text = "";
                     imagenesValidas.Add(nombreArchivo); //Se utiliza para controlar eliminaciones   
                 }                    
 
@@ -1555,7 +1554,7 @@ namespace Site
             {
                 var payload = Google.Apis.Auth.GoogleJsonWebSignature.ValidateAsync(idToken).Result;
                 AgregarSessionUsuario(payload);
-                return true;
+                return UsuarioEstaLogueado();
             }
             catch
             {

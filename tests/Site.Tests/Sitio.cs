@@ -18,7 +18,9 @@ namespace Site.Tests
         public const string Admin = "100000000000000000001";
 
         public readonly HttpClient Cliente;
+        /// <summary>The last page, entities decoded, for assertions; parsing reads the raw markup.</summary>
         public string Html { get; private set; } = "";
+        private string crudo = "";
         public string Direccion { get; private set; } = "";
 
         public Sitio()
@@ -30,7 +32,8 @@ namespace Site.Tests
 
         private string Guardar(HttpResponseMessage respuesta)
         {
-            Html = WebUtility.HtmlDecode(respuesta.Content.ReadAsStringAsync().Result);
+            crudo = respuesta.Content.ReadAsStringAsync().Result;
+            Html = WebUtility.HtmlDecode(crudo);
             Direccion = respuesta.RequestMessage!.RequestUri!.PathAndQuery;
             return Html;
         }
@@ -46,7 +49,7 @@ namespace Site.Tests
                 campos.RemoveAll(c => c.Key == nombre);
                 foreach (var v in valor.Split('\n')) campos.Add(new(nombre, v));
             }
-            if (boton != null && Regex.IsMatch(Html, $"type=\"image\"[^>]*name=\"[^\"]*\\${boton}\""))
+            if (boton != null && Regex.IsMatch(crudo, $"type=\"image\"[^>]*name=\"[^\"]*\\${boton}\""))
             {
                 campos.Add(new(Nombre(boton) + ".x", "1"));
                 campos.Add(new(Nombre(boton) + ".y", "1"));
@@ -62,8 +65,8 @@ namespace Site.Tests
                 contenido.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(a.tipo);
                 formulario.Add(contenido, Nombre(a.control), a.archivo);
             }
-            string accion = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;
-            var destino = new Uri(new Uri(Url + Direccion), accion);
+            string accion = Regex.Match(crudo, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;
+            var destino = new Uri(new Uri(Url + Direccion), WebUtility.HtmlDecode(accion));
             return Guardar(Cliente.PostAsync(destino, formulario).Result);
         }
 
@@ -73,50 +76,52 @@ namespace Site.Tests
 
         public string ValorOpcion(string lista, string texto)
         {
-            var select = Regex.Match(Html, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(select, "<option[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)</option>").First(m => m.Groups[2].Value == texto).Groups[1].Value;
+            var select = Regex.Match(crudo, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
+            return WebUtility.HtmlDecode(Regex.Matches(select, "<option[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)</option>").First(m => WebUtility.HtmlDecode(m.Groups[2].Value) == texto).Groups[1].Value);
         }
 
         public List<string> Opciones(string lista)
         {
-            var select = Regex.Match(Html, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(select, "<option[^>]*>([^<]*)</option>").Select(m => m.Groups[1].Value).ToList();
+            var select = Regex.Match(crudo, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
+            return Regex.Matches(select, "<option[^>]*>([^<]*)</option>").Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToList();
         }
 
         /// <summary>Value of a hidden field or text box, by control ID.</summary>
-        public string Valor(string id) =>
-            Regex.Match(Html, $"<input[^>]*name=\"(?:[^\"]*\\$)?{id}\"[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+        public string Valor(string id) => WebUtility.HtmlDecode(Regex.Match(
+            Regex.Match(crudo, $"<input[^>]*name=\"(?:[^\"]*\\$)?{id}\"(?:[^>\"]|\"[^\"]*\")*>").Value, "value=\"([^\"]*)\"").Groups[1].Value);
 
         /// <summary>Text of an element with a server ID, markup removed.</summary>
-        public string Texto(string id) =>
-            Regex.Replace(Regex.Match(Html, $"<(\\w+)[^>]*id=\"[^\"]*_{id}\"[^>]*>(.*?)</\\1>", RegexOptions.Singleline).Groups[2].Value, "<[^>]+>", "").Trim();
+        public string Texto(string id) => WebUtility.HtmlDecode(
+            Regex.Replace(Regex.Match(crudo, $"<(\\w+)[^>]*id=\"[^\"]*_{id}\"[^>]*>(.*?)</\\1>", RegexOptions.Singleline).Groups[2].Value, "<[^>]+>", "").Trim());
 
         private string Nombre(string id)
         {
-            var m = Regex.Match(Html, $"name=\"([^\"]*\\${Regex.Escape(id)})\"");
+            var m = Regex.Match(crudo, $"name=\"([^\"]*\\${Regex.Escape(id)})\"");
             return m.Success ? m.Groups[1].Value : id;
         }
 
         private List<KeyValuePair<string, string>> Campos()
         {
             var campos = new List<KeyValuePair<string, string>>();
-            foreach (Match input in Regex.Matches(Html, "<input[^>]*>"))
+            foreach (Match input in Regex.Matches(crudo, "<input(?:[^>\"]|\"[^\"]*\")*>"))
             {
                 string tag = input.Value;
-                string Atributo(string a) => Regex.Match(tag, $"\\b{a}=\"([^\"]*)\"").Groups[1].Value;
+                string Atributo(string a) => WebUtility.HtmlDecode(Regex.Match(tag, $"\\b{a}=\"([^\"]*)\"").Groups[1].Value);
                 string tipo = Atributo("type").ToLowerInvariant();
                 if (Atributo("name") == "" || tipo is "submit" or "button" or "image" or "file") continue;
                 if (tipo is "checkbox" or "radio" && !tag.Contains("checked")) continue;
-                campos.Add(new(Atributo("name"), tipo is "checkbox" && Atributo("value") == "" ? "on" : Atributo("value")));
+                // The layout's script empties the message fields once it has shown them.
+                if (Regex.IsMatch(Atributo("name"), @"\$hf(Success|Warning|Error)\w*$")) campos.Add(new(Atributo("name"), ""));
+                else campos.Add(new(Atributo("name"), tipo is "checkbox" && Atributo("value") == "" ? "on" : Atributo("value")));
             }
-            foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            foreach (Match select in Regex.Matches(crudo, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 var opciones = Regex.Matches(select.Groups[2].Value, "<option([^>]*)value=\"([^\"]*)\"");
                 var elegida = opciones.FirstOrDefault(o => o.Value.Contains("selected")) ?? opciones.FirstOrDefault();
-                if (elegida != null) campos.Add(new(select.Groups[1].Value, elegida.Groups[2].Value));
+                if (elegida != null) campos.Add(new(select.Groups[1].Value, WebUtility.HtmlDecode(elegida.Groups[2].Value)));
             }
-            foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                campos.Add(new(area.Groups[1].Value, area.Groups[2].Value.TrimStart('\n')));
+            foreach (Match area in Regex.Matches(crudo, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                campos.Add(new(area.Groups[1].Value, WebUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\n'))));
             return campos;
         }
 
@@ -130,6 +135,16 @@ namespace Site.Tests
         /// <summary>Signs in through MisPublicaciones.aspx?GToken=, as the login markup does.</summary>
         public string IniciarSesion(string sub, string nombre = "Ana", string? email = null) =>
             Get("MisPublicaciones.aspx?GToken=" + Token(email ?? $"{sub}@prueba.test", sub, nombre));
+
+        /// <summary>Runs a statement on the SQL Server stand-in's data file, for setup the site offers no page for.</summary>
+        public static void Sql(string sentencia)
+        {
+            using var conexion = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Estado, "run", "HuellasConectadas.db"));
+            conexion.Open();
+            using var comando = conexion.CreateCommand();
+            comando.CommandText = sentencia;
+            comando.ExecuteNonQuery();
+        }
 
         public static string CorreosEnviados() => File.ReadAllText(Path.Combine(Estado, "run", "smtp.log"));
     }
