@@ -123,7 +123,7 @@ namespace Site
 
                 if (listaMascotas.Count > 0)
                 {
-                    Session.Add("ListadoMascotasTransito", listaMascotas);
+                    Session.Add("ListadoMascotasTransitos", listaMascotas);
                 }
             }
             catch

@@ -137,13 +137,13 @@ namespace Site.Tests
             Get("MisPublicaciones.aspx?GToken=" + Token(email ?? $"{sub}@prueba.test", sub, nombre));
 
         /// <summary>Runs a statement on the SQL Server stand-in's data file, for setup the site offers no page for.</summary>
-        public static void Sql(string sentencia)
+        public static long Sql(string sentencia)
         {
             using var conexion = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(Estado, "run", "HuellasConectadas.db"));
             conexion.Open();
             using var comando = conexion.CreateCommand();
             comando.CommandText = sentencia;
-            comando.ExecuteNonQuery();
+            return Convert.ToInt64(comando.ExecuteScalar() ?? 0L);
         }
 
         public static string CorreosEnviados() => File.ReadAllText(Path.Combine(Estado, "run", "smtp.log"));
