@@ -5,7 +5,8 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build HuellasConectadas.slnx -v q -nologo || exit 1
 state=$(mktemp -d) && chmod 755 "$state"
-cp -r src/Site "$state/site" && rm -rf "$state/site/obj" "$state/site/Multimedia"
+cp -r src/Site "$state/site" && rm -rf "$state/site/obj" "$state/site/Multimedia/PetsData" "$state/site/Multimedia/UserData"
+find "$state/site/Multimedia" -type f ! -name .gitkeep -delete
 read -r port sqlport smtpport fcgiport < <(python3 -c '
 import socket
 ss = [socket.socket() for _ in range(4)]
