@@ -48,7 +48,7 @@ namespace Site
                 Response.Redirect("Inicio.aspx");
             }
 
-            if (Session["EjecutarReportes"] != null)
+            if (Session["EjecucionReportes"] != null)
             {
                 Session.Remove("EjecucionReportes");
             }
@@ -189,9 +189,11 @@ namespace Site
                             Response.AddHeader("content-disposition", $"attachment;filename={fileName}");
                             Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                             Response.BinaryWrite(data);
-                            // Flush sends the buffered file. CompleteRequest then skips the
-                            // remaining pipeline events without aborting the thread.
+                            // Flush sends the buffered file and SuppressContent keeps the page's
+                            // markup out of it. CompleteRequest then skips the remaining pipeline
+                            // events without aborting the thread.
                             Response.Flush();
+                            Response.SuppressContent = true;
                             HttpContext.Current.ApplicationInstance.CompleteRequest();
                         }
                     }

@@ -23,9 +23,10 @@ namespace Site.Tests
         private string crudo = "";
         public string Direccion { get; private set; } = "";
 
-        public Sitio()
+        public Sitio(bool seguirRedirecciones = true)
         {
-            Cliente = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url) };
+            var manejador = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = seguirRedirecciones };
+            Cliente = new HttpClient(manejador) { BaseAddress = new Uri(Url) };
         }
 
         public string Get(string ruta) => Guardar(Cliente.GetAsync(ruta).Result);
@@ -40,6 +41,11 @@ namespace Site.Tests
 
         /// <summary>Posts the current page's form back, with the given fields (by control ID) changed.</summary>
         public string PostBack(string? boton, Dictionary<string, string>? cambios = null, string? eventTarget = null,
+            (string control, string archivo, byte[] datos, string tipo)[]? archivos = null) =>
+            Guardar(Enviar(boton, cambios, eventTarget, archivos));
+
+        /// <summary>The postback's raw response, for downloads.</summary>
+        public HttpResponseMessage Enviar(string? boton, Dictionary<string, string>? cambios = null, string? eventTarget = null,
             (string control, string archivo, byte[] datos, string tipo)[]? archivos = null)
         {
             var campos = Campos();
@@ -67,7 +73,7 @@ namespace Site.Tests
             }
             string accion = Regex.Match(crudo, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;
             var destino = new Uri(new Uri(Url + Direccion), WebUtility.HtmlDecode(accion));
-            return Guardar(Cliente.PostAsync(destino, formulario).Result);
+            return Cliente.PostAsync(destino, formulario).Result;
         }
 
         /// <summary>Selects an option of an AutoPostBack list by its text and posts the change.</summary>
