@@ -24,6 +24,24 @@ namespace Negocio
 
         public void SetearParametro(string nombre, object valor) => comando.Parameters.AddWithValue(nombre, valor ?? DBNull.Value);
 
+        /// <summary>Parámetros dados como pares nombre, valor.</summary>
+        private void SetearParametros(object[] nombresYValores)
+        {
+            for (int i = 0; i < nombresYValores.Length; i += 2)
+            {
+                SetearParametro((string)nombresYValores[i], nombresYValores[i + 1]);
+            }
+        }
+
+        /// <summary>Los cuatro contactos, como @contacto1 a @contacto4.</summary>
+        public void SetearContacto(Dominio.Contacto contacto)
+        {
+            SetearParametro("@contacto1", contacto.Contacto_1);
+            SetearParametro("@contacto2", contacto.Contacto_2);
+            SetearParametro("@contacto3", contacto.Contacto_3);
+            SetearParametro("@contacto4", contacto.Contacto_4);
+        }
+
         public void EjecutarLectura()
         {
             conexion.Open();
@@ -51,6 +69,15 @@ namespace Negocio
         /// <summary>Texto de una columna; NULL se lee como "".</summary>
         public string Texto(string columna) => Lector[columna] is DBNull ? "" : Convert.ToString(Lector[columna]);
 
+        /// <summary>Los cuatro contactos de las columnas Contacto_1 a Contacto_4.</summary>
+        public Dominio.Contacto LeerContacto() => new Dominio.Contacto
+        {
+            Contacto_1 = Texto("Contacto_1"),
+            Contacto_2 = Texto("Contacto_2"),
+            Contacto_3 = Texto("Contacto_3"),
+            Contacto_4 = Texto("Contacto_4")
+        };
+
         public long Numero(string columna) => Lector[columna] is DBNull ? 0 : Convert.ToInt64(Lector[columna]);
 
         /// <summary>Ejecuta una consulta y arma un objeto por fila.</summary>
@@ -61,10 +88,7 @@ namespace Negocio
             try
             {
                 datos.SetearConsulta(consulta);
-                for (int i = 0; i < nombresYValores.Length; i += 2)
-                {
-                    datos.SetearParametro((string)nombresYValores[i], nombresYValores[i + 1]);
-                }
+                datos.SetearParametros(nombresYValores);
                 datos.EjecutarLectura();
                 while (datos.Lector.Read())
                 {
@@ -85,10 +109,7 @@ namespace Negocio
             try
             {
                 datos.SetearConsulta(consulta);
-                for (int i = 0; i < nombresYValores.Length; i += 2)
-                {
-                    datos.SetearParametro((string)nombresYValores[i], nombresYValores[i + 1]);
-                }
+                datos.SetearParametros(nombresYValores);
                 return datos.EjecutarAccion();
             }
             finally

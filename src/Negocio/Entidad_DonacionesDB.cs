@@ -70,10 +70,7 @@ namespace Negocio
             datos.SetearParametro("@descripcion", entidad.Descripcion);
             datos.SetearParametro("@link", entidad.Link);
             datos.SetearParametro("@idLocalidad", entidad.Localidad.ID);
-            datos.SetearParametro("@contacto1", entidad.Contacto.Contacto_1);
-            datos.SetearParametro("@contacto2", entidad.Contacto.Contacto_2);
-            datos.SetearParametro("@contacto3", entidad.Contacto.Contacto_3);
-            datos.SetearParametro("@contacto4", entidad.Contacto.Contacto_4);
+            datos.SetearContacto(entidad.Contacto);
             datos.SetearParametro("@estado", entidad.Estado);
         }
 
@@ -88,10 +85,7 @@ namespace Negocio
                 Localidad = UbicacionDB.ArmarLocalidad(d, "ID_Localidad", "Localidad"),
                 Estado = (bool)d.Lector["Estado"]
             };
-            entidad.Contacto.Contacto_1 = d.Texto("Contacto_1");
-            entidad.Contacto.Contacto_2 = d.Texto("Contacto_2");
-            entidad.Contacto.Contacto_3 = d.Texto("Contacto_3");
-            entidad.Contacto.Contacto_4 = d.Texto("Contacto_4");
+            entidad.Contacto = d.LeerContacto();
             entidad.Imagen.ID_Padre = entidad.ID;
             entidad.Imagen.Link = d.Texto("Imagen");
             entidad.Imagen.Order = 1;

@@ -100,10 +100,7 @@ namespace Negocio
             datos.SetearParametro("@descripcion", mascota.Descripcion);
             datos.SetearParametro("@link", mascota.Link);
             datos.SetearParametro("@idLocalidad", mascota.Localidad.ID);
-            datos.SetearParametro("@contacto1", mascota.Contacto.Contacto_1);
-            datos.SetearParametro("@contacto2", mascota.Contacto.Contacto_2);
-            datos.SetearParametro("@contacto3", mascota.Contacto.Contacto_3);
-            datos.SetearParametro("@contacto4", mascota.Contacto.Contacto_4);
+            datos.SetearContacto(mascota.Contacto);
             datos.SetearParametro("@estadoPublicacion", mascota.Estado_Publicacion);
             datos.SetearParametro("@estado", mascota.Estado);
         }
@@ -189,10 +186,7 @@ namespace Negocio
                 Seccion = new Seccion_Mascota { ID = d.Numero("ID_Seccion"), Descripcion = d.Texto("Seccion") },
                 Localidad = UbicacionDB.ArmarLocalidad(d, "ID_Localidad", "Localidad")
             };
-            mascota.Contacto.Contacto_1 = d.Texto("Contacto_1");
-            mascota.Contacto.Contacto_2 = d.Texto("Contacto_2");
-            mascota.Contacto.Contacto_3 = d.Texto("Contacto_3");
-            mascota.Contacto.Contacto_4 = d.Texto("Contacto_4");
+            mascota.Contacto = d.LeerContacto();
             mascota.Usuario.ID = d.Texto("ID_Usuario");
             mascota.Usuario.Email = d.Texto("Email_Usuario");
             mascota.Usuario.Nombre = d.Texto("Nombre_Usuario");
