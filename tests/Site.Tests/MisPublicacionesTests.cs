@@ -209,16 +209,18 @@ namespace Site.Tests
         }
 
         [Fact]
-        public void Modificar_CambiaDatosEstadoEImagenes()
+        public void Modificar_CambiaDatosEstadoTamañoEImagenes()
         {
             var sitio = Publicar(NuevoSub(), "Rocky");
             sitio.PostBack("BtnAdopcion");
             sitio.PostBack("btnModificar");
             Assert.Equal("Rocky", sitio.Valor("TxtNombre"));
+            Assert.Equal("Mediano", sitio.Elegida("DdlTamaño"));
             string existente = Regex.Match(sitio.Html, "data-filename='([^']+)'").Groups[1].Value;
             Assert.EndsWith("imagen-1.webp", existente);
             var nueva = Imagenes(1, "jpg", "image/jpeg");
             var campos = Campos(sitio, "Rocky II", "Perro", nueva);
+            campos["DdlTamaño"] = sitio.ValorOpcion("DdlTamaño", "Grande");
             campos["hfAllImages"] = $"[{{\"name\":\"foto1.jpg\",\"isNew\":true,\"order\":1}},{{\"name\":\"{existente}\",\"isNew\":false,\"order\":2}}]";
             campos["hfImagesOrder"] = "foto1.jpg:1,imagen-1.webp:2";
             campos["DdlEstadoPublicacion"] = "2";
@@ -228,6 +230,7 @@ namespace Site.Tests
             Assert.Contains(">Rocky II<", sitio.Html);
             Assert.Contains("Pausada", sitio.Html);
             sitio.PostBack("btnModificar");
+            Assert.Equal("Grande", sitio.Elegida("DdlTamaño"));
             Assert.Equal(2, Regex.Matches(sitio.Html, "class='sortable-item").Count);
             sitio.PostBack("BtnCancelar");
             Assert.DoesNotContain("BtnConfirmar", sitio.Html);

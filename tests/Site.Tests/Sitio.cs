@@ -63,14 +63,20 @@ namespace Site.Tests
             else if (boton != null) campos.Add(new(Nombre(boton), "x"));
             campos.RemoveAll(c => c.Key == "__EVENTTARGET");
             campos.Add(new("__EVENTTARGET", eventTarget == null ? "" : Nombre(eventTarget)));
-            var formulario = new MultipartFormDataContent();
-            foreach (var c in campos) formulario.Add(new StringContent(c.Value, Encoding.UTF8), c.Key);
+            // multipart/form-data as a browser writes it: every name in raw UTF-8.
+            string limite = "----Limite" + Guid.NewGuid().ToString("N");
+            var cuerpo = new MemoryStream();
+            void Escribir(string texto) => cuerpo.Write(Encoding.UTF8.GetBytes(texto));
+            foreach (var c in campos) Escribir($"--{limite}\r\nContent-Disposition: form-data; name=\"{c.Key}\"\r\n\r\n{c.Value}\r\n");
             foreach (var a in archivos ?? Array.Empty<(string, string, byte[], string)>())
             {
-                var contenido = new ByteArrayContent(a.datos);
-                contenido.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(a.tipo);
-                formulario.Add(contenido, Nombre(a.control), a.archivo);
+                Escribir($"--{limite}\r\nContent-Disposition: form-data; name=\"{Nombre(a.control)}\"; filename=\"{a.archivo}\"\r\nContent-Type: {a.tipo}\r\n\r\n");
+                cuerpo.Write(a.datos);
+                Escribir("\r\n");
             }
+            Escribir($"--{limite}--\r\n");
+            var formulario = new ByteArrayContent(cuerpo.ToArray());
+            formulario.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/form-data; boundary=" + limite);
             string accion = Regex.Match(crudo, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value;
             var destino = new Uri(new Uri(Url + Direccion), WebUtility.HtmlDecode(accion));
             return Cliente.PostAsync(destino, formulario).Result;
@@ -80,17 +86,18 @@ namespace Site.Tests
         public string Elegir(string lista, string texto) =>
             PostBack(null, new() { [lista] = ValorOpcion(lista, texto) }, eventTarget: lista);
 
-        public string ValorOpcion(string lista, string texto)
-        {
-            var select = Regex.Match(crudo, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
-            return WebUtility.HtmlDecode(Regex.Matches(select, "<option[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)</option>").First(m => WebUtility.HtmlDecode(m.Groups[2].Value) == texto).Groups[1].Value);
-        }
+        public string ValorOpcion(string lista, string texto) =>
+            WebUtility.HtmlDecode(Regex.Matches(Lista(lista), "<option[^>]*value=\"([^\"]*)\"[^>]*>([^<]*)</option>").First(m => WebUtility.HtmlDecode(m.Groups[2].Value) == texto).Groups[1].Value);
 
-        public List<string> Opciones(string lista)
-        {
-            var select = Regex.Match(crudo, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(select, "<option[^>]*>([^<]*)</option>").Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToList();
-        }
+        public List<string> Opciones(string lista) =>
+            Regex.Matches(Lista(lista), "<option[^>]*>([^<]*)</option>").Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToList();
+
+        /// <summary>Text of the selected option of a list.</summary>
+        public string Elegida(string lista) =>
+            WebUtility.HtmlDecode(Regex.Match(Lista(lista), "<option[^>]*selected[^>]*>([^<]*)</option>").Groups[1].Value);
+
+        private string Lista(string lista) =>
+            Regex.Match(crudo, $"<select[^>]*name=\"[^\"]*\\${lista}\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
 
         /// <summary>Value of a hidden field or text box, by control ID.</summary>
         public string Valor(string id) => WebUtility.HtmlDecode(Regex.Match(

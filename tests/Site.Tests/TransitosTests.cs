@@ -84,9 +84,10 @@ namespace Site.Tests
             Assert.Equal(new[] { "-", "Gato", "Perro" }, sitio.Opciones("DdlEspecies"));
             Assert.Contains("Senior", sitio.Opciones("DdlEdades"));
 
-            sitio.PostBack("BtnFiltrar", new() { ["DdlEspecies"] = "Gato", ["DdlTamaños"] = "Pequeño" });
+            sitio.PostBack("BtnFiltrar", new() { ["DdlTamaños"] = "Pequeño" });
             Assert.Contains(n + "Gata", Nombres(sitio));
             Assert.All(Nombres(sitio), x => Assert.DoesNotContain("Perro", x));
+            Assert.Equal("Pequeño", sitio.Elegida("DdlTamaños"));
             Assert.Equal(new[] { "-", "Gato" }, sitio.Opciones("DdlEspecies"));
 
             sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n });
