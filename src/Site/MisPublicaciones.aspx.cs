@@ -662,8 +662,11 @@ namespace Site
                 {
                     var extensionesValidas = new List<string> { ".jpg", ".jpeg", ".png", ".webp" };
                     mascota.Imagenes = new List<Imagen>();
+                    var imagenes = ObtenerImagenesDesdeHiddenField();
+                    //Nombres de archivo de las imágenes que la publicación conserva, para no sobrescribirlas
+                    var nombresUsados = imagenes.Where(i => !i.Estado).Select(i => Path.GetFileName(i.Link)).ToList();
 
-                    foreach (var imagenAux in ObtenerImagenesDesdeHiddenField())
+                    foreach (var imagenAux in imagenes)
                     {
                         if (imagenAux.Estado) // Validar sólo si la imagen es nueva
                         {
@@ -678,7 +681,10 @@ namespace Site
                                 return false;
                             }
 
-                            imagenAux.Link = $"imagen-{imagenAux.Order}.webp";
+                            int numero = imagenAux.Order;
+                            while (nombresUsados.Contains($"imagen-{numero}.webp")) numero++;
+                            imagenAux.Link = $"imagen-{numero}.webp";
+                            nombresUsados.Add(imagenAux.Link);
                             imagenAux.Alternate_Text = Path.GetFileName(archivo.FileName);
                             mascota.Imagenes.Add(imagenAux);
                         }
@@ -880,7 +886,7 @@ namespace Site
                         // Guardado por extensión y tipo MIME
                         if (extension == ".webp" && contentType == "image/webp")
                         {
-                            string nombreFinal = "imagen-" + imgMascota.Order.ToString() + ".webp";
+                            string nombreFinal = Path.GetFileName(imgMascota.Link);
                             string fullpath = Path.Combine(petFolderPath, nombreFinal);
                             archivo.SaveAs(fullpath);
                             nombreArchivo = nombreFinal;
@@ -901,7 +907,7 @@ namespace Site
                                     {
                                         image.Format = ImageMagick.MagickFormat.WebP;
                                         image.Quality = 100;
-                                        string nombreFinal = $"imagen-" + imgMascota.Order.ToString() + ".webp";
+                                        string nombreFinal = Path.GetFileName(imgMascota.Link);
                                         string fullpath = Path.Combine(petFolderPath, nombreFinal);
                                         image.Write(fullpath);
                                         nombreArchivo = nombreFinal;

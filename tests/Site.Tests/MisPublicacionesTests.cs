@@ -10,6 +10,8 @@ namespace Site.Tests
     public class MisPublicacionesTests
     {
         public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+        /// <summary>Another picture (one blue pixel), to tell a new photo from a kept one.</summary>
+        public static readonly byte[] PngAzul = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNgYPgPAAEDAQAIicLsAAAAAElFTkSuQmCC");
         private static int contador;
         public static string NuevoSub() => $"{DateTime.Now:HHmmssfff}{System.Threading.Interlocked.Increment(ref contador)}";
 
@@ -48,12 +50,12 @@ namespace Site.Tests
 
         /// <summary>Signs in (once per session) and publishes one pet through the page's own form.</summary>
         public static Sitio Publicar(string sub, string nombre, string seccion = "Adopción", string especie = "Perro",
-            string localidad = "City Bell", Sitio? sitio = null)
+            string localidad = "City Bell", Sitio? sitio = null, int fotos = 1)
         {
             sitio ??= new Sitio();
             if (!sitio.Html.Contains("BtnAgregar")) sitio.IniciarSesion(sub);
             AbrirFormulario(sitio, seccion, localidad);
-            var archivos = Imagenes(1);
+            var archivos = Imagenes(fotos);
             sitio.PostBack("BtnConfirmar", Campos(sitio, nombre, especie, archivos), archivos: archivos);
             return sitio;
         }
@@ -211,18 +213,21 @@ namespace Site.Tests
         [Fact]
         public void Modificar_CambiaDatosEstadoTamañoEImagenes()
         {
-            var sitio = Publicar(NuevoSub(), "Rocky");
+            var sitio = Publicar(NuevoSub(), "Rocky", fotos: 2);
             sitio.PostBack("BtnAdopcion");
             sitio.PostBack("btnModificar");
             Assert.Equal("Rocky", sitio.Valor("TxtNombre"));
             Assert.Equal("Mediano", sitio.Elegida("DdlTamaño"));
-            string existente = Regex.Match(sitio.Html, "data-filename='([^']+)'").Groups[1].Value;
-            Assert.EndsWith("imagen-1.webp", existente);
-            var nueva = Imagenes(1, "jpg", "image/jpeg");
+            string[] Existentes() => Regex.Matches(sitio.Html, "data-filename='([^']+)'").Select(m => m.Groups[1].Value).ToArray();
+            Assert.EndsWith("imagen-2.webp", Existentes()[1]);
+            string conservada = Existentes()[1];
+            byte[] datosConservada = sitio.Cliente.GetByteArrayAsync(conservada).Result;
+            // The first photo is removed, the second becomes photo 1 and a new photo is photo 2.
+            var nueva = new[] { ("imageUpload", "foto3.jpg", PngAzul, "image/jpeg") };
             var campos = Campos(sitio, "Rocky II", "Perro", nueva);
             campos["DdlTamaño"] = sitio.ValorOpcion("DdlTamaño", "Grande");
-            campos["hfAllImages"] = $"[{{\"name\":\"foto1.jpg\",\"isNew\":true,\"order\":1}},{{\"name\":\"{existente}\",\"isNew\":false,\"order\":2}}]";
-            campos["hfImagesOrder"] = "foto1.jpg:1,imagen-1.webp:2";
+            campos["hfAllImages"] = "[{\"name\":\"imagen-2.webp\",\"isNew\":false,\"order\":1},{\"name\":\"foto3.jpg\",\"isNew\":true,\"order\":2}]";
+            campos["hfImagesOrder"] = "imagen-2.webp:1,foto3.jpg:2";
             campos["DdlEstadoPublicacion"] = "2";
             sitio.PostBack("BtnConfirmar", campos, archivos: nueva);
             Assert.Equal("Los datos de la publicación se modificaron exitosamente.", sitio.Valor("hfSuccess3"));
@@ -231,7 +236,10 @@ namespace Site.Tests
             Assert.Contains("Pausada", sitio.Html);
             sitio.PostBack("btnModificar");
             Assert.Equal("Grande", sitio.Elegida("DdlTamaño"));
-            Assert.Equal(2, Regex.Matches(sitio.Html, "class='sortable-item").Count);
+            Assert.Equal(conservada, Existentes()[0]);
+            Assert.Equal(2, Existentes().Distinct().Count());
+            Assert.Equal(datosConservada, sitio.Cliente.GetByteArrayAsync(conservada).Result);
+            Assert.NotEqual(datosConservada, sitio.Cliente.GetByteArrayAsync(Existentes()[1]).Result);
             sitio.PostBack("BtnCancelar");
             Assert.DoesNotContain("BtnConfirmar", sitio.Html);
             Assert.Contains("BtnAgregar", sitio.Html);
