@@ -46,10 +46,11 @@
             buscador.setSelectionRange(buscador.value.length, buscador.value.length);
         }
 
-        // Calcula cuántas entidades mostrar por página para completar filas (unas 15) según el ancho
-        // disponible, y lo pasa en los enlaces de páginas como ?PageSize= para el pedido siguiente.
+        // Calcula cuántas entidades mostrar por página para completar filas (unas 15) según cuántas
+        // muestra la página en su primera fila, y lo pasa en los enlaces de páginas como ?PageSize=.
         function calcPageSize() {
-            var porFila = Math.max(1, Math.floor(document.getElementById('entidades').clientWidth / 300));
+            var entidades = document.querySelectorAll('#entidades .entidad');
+            var porFila = Math.max(1, [].filter.call(entidades, function (e) { return e.offsetTop === entidades[0].offsetTop; }).length);
             var cantidad = porFila * Math.ceil(15 / porFila);
             document.querySelectorAll('.paginacion a').forEach(function (a) {
                 a.href = a.href.replace(/&PageSize=\d+/, '') + '&PageSize=' + cantidad;
