@@ -1523,7 +1523,7 @@ namespace Site
                 mensaje.Append("</ul>");
             }
 
-            hfWarning.Value = mensaje.Length > 0 ? mensaje.ToString().Replace(Environment.NewLine, "<br />") : string.Empty;
+            hfWarning.Value = mensaje.Length > 0 ? mensaje.ToString().Replace(Environment.NewLine, "<br />") : hfWarning.Value;
         }
         
         //Métodos para iniciar sesión con Google

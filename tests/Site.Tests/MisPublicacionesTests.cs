@@ -201,12 +201,14 @@ namespace Site.Tests
             AbrirFormulario(sitio, "Perdidas", "Tolosa");
             sitio.PostBack("BtnConfirmar", Campos(sitio, "Max", "Perro", Imagenes(1, "gif", "image/gif")), archivos: Imagenes(1, "gif", "image/gif"));
             Assert.Equal("", sitio.Valor("hfSuccess"));
+            Assert.Equal("Sólo se permiten los siguientes formatos de imagen: .jpg / .jpeg / .png / .webp", sitio.Valor("hfWarning"));
             Assert.Contains("BtnConfirmar", sitio.Html);
 
             sitio.PostBack("BtnCancelar");
             AbrirFormulario(sitio, "Perdidas", "Tolosa");
             sitio.PostBack("BtnConfirmar", Campos(sitio, "Max", "Perro", Imagenes(9)), archivos: Imagenes(9));
             Assert.Equal("", sitio.Valor("hfSuccess"));
+            Assert.Equal("La cantidad de imágenes seleccionadas no es válida.", sitio.Valor("hfWarning"));
             Assert.Contains("value=\"Perdidas (0)\"", sitio.Get("MisPublicaciones.aspx"));
         }
 
