@@ -36,7 +36,7 @@ namespace Site
 
         protected override bool LoadPostData(string postDataKey, NameValueCollection postCollection)
         {
-            string valor = postCollection[postDataKey] ?? postCollection[Encoding.GetEncoding(28591).GetString(Encoding.UTF8.GetBytes(postDataKey))];
+            string valor = postCollection[postDataKey] ?? postCollection[Encoding.GetEncoding("iso-8859-1").GetString(Encoding.UTF8.GetBytes(postDataKey))];
             return valor != null && base.LoadPostData(postDataKey, new NameValueCollection { { postDataKey, valor } });
         }
     }

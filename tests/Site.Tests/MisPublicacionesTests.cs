@@ -221,8 +221,8 @@ namespace Site.Tests
             Assert.Equal("Rocky", sitio.Valor("TxtNombre"));
             Assert.Equal("Mediano", sitio.Elegida("DdlTamaño"));
             string[] Existentes() => Regex.Matches(sitio.Html, "data-filename='([^']+)'").Select(m => m.Groups[1].Value).ToArray();
-            Assert.EndsWith("imagen-2.webp", Existentes()[1]);
             string conservada = Existentes()[1];
+            Assert.EndsWith("imagen-2.webp", conservada);
             byte[] datosConservada = sitio.Cliente.GetByteArrayAsync(conservada).Result;
             // The first photo is removed, the second becomes photo 1 and a new photo is photo 2.
             var nueva = new[] { ("imageUpload", "foto3.jpg", PngAzul, "image/jpeg") };
@@ -238,10 +238,11 @@ namespace Site.Tests
             Assert.Contains("Pausada", sitio.Html);
             sitio.PostBack("btnModificar");
             Assert.Equal("Grande", sitio.Elegida("DdlTamaño"));
-            Assert.Equal(conservada, Existentes()[0]);
-            Assert.Equal(2, Existentes().Distinct().Count());
+            var despues = Existentes();
+            Assert.Equal(conservada, despues[0]);
+            Assert.Equal(2, despues.Distinct().Count());
             Assert.Equal(datosConservada, sitio.Cliente.GetByteArrayAsync(conservada).Result);
-            Assert.NotEqual(datosConservada, sitio.Cliente.GetByteArrayAsync(Existentes()[1]).Result);
+            Assert.NotEqual(datosConservada, sitio.Cliente.GetByteArrayAsync(despues[1]).Result);
             sitio.PostBack("BtnCancelar");
             Assert.DoesNotContain("BtnConfirmar", sitio.Html);
             Assert.Contains("BtnAgregar", sitio.Html);
