@@ -11,7 +11,15 @@ public class AuthController : ApiController, IRequiresSessionState
     [Route("ValidaLoginGoogle")]
     public IHttpActionResult ValidaLoginGoogle(Site.Models.GoogleAuthRequest request)
     {
-        if (string.IsNullOrEmpty(request.IdToken))
+        if (request == null || string.IsNullOrEmpty(request.IdToken))
+        {
+            return BadRequest("Token inválido");
+        }
+        try
+        {
+            Google.Apis.Auth.GoogleJsonWebSignature.ValidateAsync(request.IdToken).Wait();
+        }
+        catch
         {
             return BadRequest("Token inválido");
         }

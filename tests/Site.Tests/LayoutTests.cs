@@ -44,9 +44,10 @@ namespace Site.Tests
         }
 
         [Fact]
-        public void ValidaLoginGoogle_TokenVacio_Responde400()
+        public void ValidaLoginGoogle_TokenVacioOInvalido_Responde400()
         {
             Assert.Equal(HttpStatusCode.BadRequest, Post("{\"IdToken\":\"\"}").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, Post("{\"IdToken\":\"no-es-un-token\"}").StatusCode);
         }
 
         [Fact]
