@@ -121,7 +121,7 @@
                         <strong class="nombre-mascota"><%# Eval("Nombre") %></strong>
                         <span><%# Eval("Especie.Descripcion") %> · <%# Eval("Sexo.Descripcion") %> · <%# Eval("Estado_Publicacion") %></span>
                         <asp:Button ID="btnModificar" runat="server" Text="Editar" CommandArgument='<%# Eval("ID") %>' OnCommand="btnModificar_Command" />
-                        <a class="eliminar" href='MisPublicaciones.aspx?IdMascota=<%# Eval("ID") %>&Accion=Eliminar'>Eliminar</a>
+                        <a class="eliminar" href='MisPublicaciones.aspx?IdMascota=<%# Eval("ID") %>&Accion=Eliminar&Token=<%# TokenEliminar %>'>Eliminar</a>
                     </div>
                 </ItemTemplate>
             </asp:Repeater>

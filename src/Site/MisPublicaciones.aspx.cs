@@ -581,20 +581,35 @@ namespace Site
                             mascota.Seccion.ID = 1;
                             mascota.Seccion.Descripcion = "Adopción";
                             mascota = mascotaDB.Agregar(mascota);
-                            SubirImagenesServidor();
+                            if (!SubirImagenesServidor())
+                            {
+                                //Sin sus imágenes la publicación no queda publicada
+                                mascotaDB.BajaLogica(mascota);
+                                return false;
+                            }
                             //Reseteo los datos a Tránsitos y guardo en BD
                             mascota.Seccion.ID = 2;
                             mascota.Seccion.Descripcion = "Tránsitos";
                             mascota = mascotaDB.Agregar(mascota);
                             //Guardo imágenes en servidor
-                            SubirImagenesServidor();
+                            if (!SubirImagenesServidor())
+                            {
+                                //Sin sus imágenes la publicación no queda publicada
+                                mascotaDB.BajaLogica(mascota);
+                                return false;
+                            }
                             hfSuccess.Value = $"La mascota {mascota.Nombre} ha sido publicada en las secciones Adopción y Tránsitos.";
                         }
                         else
                         {
                             //Operación normal en BD y guardar imágenes en servidor
                             mascota = mascotaDB.Agregar(mascota);
-                            SubirImagenesServidor();
+                            if (!SubirImagenesServidor())
+                            {
+                                //Sin sus imágenes la publicación no queda publicada
+                                mascotaDB.BajaLogica(mascota);
+                                return false;
+                            }
                             BorrarCampos();
                             hfSuccess.Value = $"La mascota {mascota.Nombre} ha sido publicada en la sección {mascota.Seccion.Descripcion}.";
                         }
@@ -1189,6 +1204,8 @@ namespace Site
             try
             {
                 int cont = 0;
+                //El orden se arma sólo si no llegó ya armado; se completa con todas las imágenes
+                bool armarOrden = hfImagesOrder.Value == "";
                 sortable.Controls.Clear();
 
                 foreach (var imagen in mascota.Imagenes)
@@ -1219,7 +1236,7 @@ namespace Site
                             ";
                     sortable.Controls.Add(li);
 
-                    if (hfImagesOrder.Value == "")
+                    if (armarOrden)
                     {
                         if (imagen.Order == 1)
                         {
@@ -1281,7 +1298,7 @@ namespace Site
         private void EliminarPublicacion()
         {
             mascota.ID = Convert.ToInt64(Request.QueryString["IdMascota"]);
-            if (!MascotaPerteneceAUsuario(mascota.ID))
+            if (!MascotaPerteneceAUsuario(mascota.ID) || Request.QueryString["Token"] != TokenEliminar)
             {
                 Response.Redirect("MisPublicaciones.aspx");
                 return;
@@ -1290,6 +1307,9 @@ namespace Site
             Session["SuccessMessage2"] = $"La Publicación de la Mascota {mascota.Nombre}, de la sección {mascota.Seccion.Descripcion}, ha sido dada de baja.";
             Response.Redirect("MisPublicaciones.aspx");
         }
+
+        //Token de la sesión que llevan los enlaces de eliminar de esta página; un enlace armado en otro sitio no lo tiene
+        protected string TokenEliminar => (string)(Session["TokenEliminar"] ?? (Session["TokenEliminar"] = Guid.NewGuid().ToString("N")));
 
         private bool MascotaPerteneceAUsuario(long idMascota)
         {
@@ -1542,7 +1562,8 @@ namespace Site
         }
         private bool UsuarioEstaLogueado()
         {
-            return (Session["Login"] != null && (bool)Session["Login"]);
+            //El Login temporal de BtnLoginGoogle_Click no alcanza: hace falta el Usuario que guarda ValidarToken
+            return (Session["Login"] != null && (bool)Session["Login"] && Session["Usuario"] != null);
         }
         private void CargarCamposUsuarioLogueado()
         {

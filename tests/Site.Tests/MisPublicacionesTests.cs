@@ -209,6 +209,14 @@ namespace Site.Tests
             sitio.PostBack("BtnConfirmar", Campos(sitio, "Max", "Perro", Imagenes(9)), archivos: Imagenes(9));
             Assert.Equal("", sitio.Valor("hfSuccess"));
             Assert.Equal("La cantidad de imágenes seleccionadas no es válida.", sitio.Valor("hfWarning"));
+
+            // A .png that is no picture passes the checks but cannot be converted: the post is not published.
+            sitio.PostBack("BtnCancelar");
+            AbrirFormulario(sitio, "Perdidas", "Tolosa");
+            var dañada = new[] { ("imageUpload", "foto1.png", System.Text.Encoding.ASCII.GetBytes("no es una imagen"), "image/png") };
+            sitio.PostBack("BtnConfirmar", Campos(sitio, "Max", "Perro", dañada), archivos: dañada);
+            Assert.Equal("", sitio.Valor("hfSuccess"));
+            Assert.Equal("Debido a un error, la Mascota no pudo ser publicada.", sitio.Valor("hfError"));
             Assert.Contains("value=\"Perdidas (0)\"", sitio.Get("MisPublicaciones.aspx"));
         }
 
@@ -253,7 +261,11 @@ namespace Site.Tests
         {
             var dueño = Publicar(NuevoSub(), "Rocky");
             dueño.PostBack("BtnAdopcion");
-            string eliminar = Regex.Match(dueño.Html, "href='(MisPublicaciones.aspx\\?IdMascota=\\d+&Accion=Eliminar)'").Groups[1].Value;
+            string eliminar = Regex.Match(dueño.Html, "href='(MisPublicaciones.aspx\\?IdMascota=\\d+&Accion=Eliminar[^']*)'").Groups[1].Value;
+
+            // The same link without the page's token, as another site could write it, removes nothing.
+            dueño.Get(eliminar.Split("&Token=")[0]);
+            Assert.Equal("", dueño.Valor("hfSuccess2"));
 
             var otro = new Sitio();
             otro.IniciarSesion(NuevoSub());
