@@ -19,7 +19,7 @@ namespace Site
         protected void Page_Load(object sender, EventArgs e)
         {
             // Si no esta logueado, redirije al inicio
-            if (Session["Login"] != null)
+            if (Session["Login"] != null && Session["Usuario"] != null)
             {
                 Usuario aux = (Usuario)Session["Usuario"];
                 if (aux.ID != "100000000000000000001")
@@ -317,6 +317,12 @@ namespace Site
                 // Si los campos obligatorios están completos:
                 if (ValidarCamposObligatorios())
                 {
+                    // Rechazar archivos que no sean imágenes antes de insertar la entidad
+                    if (FileUploadImagen.HasFile && !new[] { ".jpg", ".jpeg", ".png", ".webp" }.Contains(Path.GetExtension(FileUploadImagen.PostedFile.FileName).ToLower()))
+                    {
+                        hfWarning.Value = "No se pudo cargar la imagen. Asegúrese de seleccionar una imagen válida.";
+                        return;
+                    }
                     entidad = entidadDB.Agregar(entidad); // Modifico el objeto 'entidad'.
                                                           // Necesito su ID para determinar ruta donde guardo la imagen. Por ende lo llamo acá.
                     CargarLinkImagenEnEntidad(); // Completo el campo Link del objeto 'Imagen' dentro del objeto 'entidad'

@@ -35,10 +35,10 @@ namespace Site
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            // Login is tested first, so the Usuario cast is reached only for a logged-in session.
-            // Only the user whose ID equals this literal may stay, and the master page uses the
-            // same literal to show the report link.
-            if (Session["Login"] == null || ((Usuario)Session["Usuario"]).ID != "100000000000000000001")
+            // Login and Usuario are tested first, so the Usuario cast is reached only for a signed-in
+            // session. Only the user whose ID equals this literal may stay, and the master page uses
+            // the same literal to show the report link.
+            if (Session["Login"] == null || Session["Usuario"] == null || ((Usuario)Session["Usuario"]).ID != "100000000000000000001")
             {
                 // The master page reads these flags on Inicio.aspx to show a message there.
                 // Response.Redirect with one argument ends the response, so nothing below runs for
@@ -139,7 +139,7 @@ namespace Site
         /// <summary>
         /// Exports every row of tablaExportar into one sheet named nombreHoja and sends it as a
         /// download. The sheet name must meet Excel's rules, at most 31 characters. Any exception
-        /// makes the method return false.
+        /// sends the admin to Inicio.aspx with the error and makes the method return false.
         /// </summary>
         protected bool EjecutarReporteExcel(string tablaExportar, string nombreHoja)
         {
@@ -186,7 +186,8 @@ namespace Site
 
                             Response.Clear();
                             Response.Buffer = true;
-                            Response.AddHeader("content-disposition", $"attachment;filename={fileName}");
+                            // Quoted for the spaces of some sheet names; filename* carries the accents.
+                            Response.AddHeader("content-disposition", $"attachment;filename=\"{fileName}\";filename*=UTF-8''{Uri.EscapeDataString(fileName)}");
                             Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                             Response.BinaryWrite(data);
                             // Flush sends the buffered file and SuppressContent keeps the page's
@@ -203,6 +204,9 @@ namespace Site
             }
             catch
             {
+                // The master page shows the failure on Inicio.aspx.
+                Session["EjecucionReportes"] = false;
+                Response.Redirect("Inicio.aspx", false);
                 return false;
             }
         }

@@ -379,7 +379,7 @@ namespace Site
 
                 // This is the same ID literal that Reportes.aspx checks, so the two must stay
                 // identical.
-                if (((Dominio.Usuario)Session["Usuario"]).ID == "100000000000000000001")
+                if (Session["Usuario"] != null && ((Dominio.Usuario)Session["Usuario"]).ID == "100000000000000000001")
                 {
                     BtnCrudEntidadesDonaciones.Style.Add("display", "flex");
                     BtnCrudEntidadesDonaciones.Visible = true;

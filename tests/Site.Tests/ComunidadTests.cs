@@ -152,6 +152,11 @@ namespace Site.Tests
             Assert.Equal("Hay campos obligatorios sin completar ó falta seleccionar imagen.", sitio.Valor("hfWarning"));
 
             string n = "Crud" + MisPublicacionesTests.NuevoSub();
+            sitio.PostBack("BtnAgregar", new() { ["TxtNombre"] = n, ["DdlLocalidades"] = sitio.ValorOpcion("DdlLocalidades", "Bernal"), ["TxtContacto1"] = "1" },
+                archivos: new[] { ("FileUploadImagen", "logo.gif", MisPublicacionesTests.Png, "image/gif") });
+            Assert.Equal("No se pudo cargar la imagen. Asegúrese de seleccionar una imagen válida.", sitio.Valor("hfWarning"));
+            Assert.Equal(0, Sitio.Sql($"SELECT COUNT(*) FROM Entities WHERE Nombre = '{n}'"));
+
             sitio = Agregar(n);
             sitio.Elegir("DdlEntidadesExistentes", n);
             sitio.PostBack("BtnModificar", archivos: new[] { ("FileUploadImagen", "logo.gif", MisPublicacionesTests.Png, "image/gif") });

@@ -22,7 +22,7 @@ namespace Site.Tests
             Assert.Equal(14, admin.Html.Split("type=\"submit\" name=\"ctl00$MainContent$Btn").Length - 1);
 
             var respuesta = admin.Enviar("BtnPets_List");
-            Assert.Matches(@"^Reporte_Mascotas_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.xlsx$", respuesta.Content.Headers.ContentDisposition!.FileName);
+            Assert.Matches(@"^Reporte_Mascotas_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.xlsx$", respuesta.Content.Headers.ContentDisposition!.FileNameStar);
             byte[] datos = respuesta.Content.ReadAsByteArrayAsync().Result;
             Assert.Equal(new byte[] { 0x50, 0x4B, 5, 6 }, datos[^22..^18]);
             using var xlsx = new ZipArchive(new MemoryStream(datos));
