@@ -40,12 +40,15 @@ namespace Site
                     }
                     else
                     {
-                        // On a first load the search box is always empty, so a leftover filtered
-                        // list from a previous visit is dropped here and the full list is shown.
-                        if (TxtBuscar.Text == "")
+                        // A first load without a page number (IDP) drops a leftover filtered list
+                        // and location filter from a previous visit and shows the full list; the
+                        // page links keep paging through the filtered list.
+                        if (TxtBuscar.Text == "" && Request.QueryString["IDP"] == null)
                         {
                             Asignar_Listado_Paginacion(listaEntidades);
                             Session.Remove("ListaEntidadesFiltrada");
+                            Session.Remove("FiltroProvinciaEntidadesSeleccionada");
+                            Session.Remove("FiltroLocalidadEntidadesSeleccionada");
                         }
                         else
                         {
@@ -240,11 +243,11 @@ namespace Site
                 }
 
                 // On the last page only the previous page and the current one are shown, wrapped
-                // in their own div.
+                // in their own div, and the flex div is closed.
                 if (currentPage == objetoPDS.PageCount)
                 {
                     strPaginacion += "<div>" + "<a href='Comunidad.aspx?IDP=" + Convert.ToString(currentPage - 1) + "' class='page-link'>" + (currentPage - 1) + "</a>";
-                    strPaginacion += "<span class='page-link actual-page'>" + currentPage + "</span></div>";
+                    strPaginacion += "<span class='page-link actual-page'>" + currentPage + "</span></div></div>";
                 }
             }
 
@@ -285,9 +288,8 @@ namespace Site
             //Cargar la lista con las Localidades que correspondan a la Provincia seleccionada
             foreach (var entidad in listadoEntidadesVisible)
             {
-                // Matches by province name, not ID. A locality appears once for each entity in it,
-                // so the list can repeat.
-                if (entidad.Localidad.Municipio.Provincia.Descripcion == provinciaSeleccionada.Descripcion)
+                // Matches by province name, not ID. Each locality is listed once.
+                if (entidad.Localidad.Municipio.Provincia.Descripcion == provinciaSeleccionada.Descripcion && !listaLocalidadesFiltrada.Any(l => l.ID == entidad.Localidad.ID))
                 {
                     listaLocalidadesFiltrada.Add(entidad.Localidad);
                 }
@@ -466,12 +468,14 @@ namespace Site
         }
 
         /// <summary>
-        /// Clears the search text and the filtered list, reloads the data and rebuilds the province
-        /// filter from the full list.
+        /// Clears the search text, the filtered list and the location filter, reloads the data and
+        /// rebuilds the province filter from the full list.
         /// </summary>
         private void MostrarTodasEntidades()
         {
             Session.Remove("ListaEntidadesFiltrada");
+            Session.Remove("FiltroProvinciaEntidadesSeleccionada");
+            Session.Remove("FiltroLocalidadEntidadesSeleccionada");
             TxtBuscar.Text = "";
 
             Cargar_Listado_Entidades();
@@ -562,7 +566,11 @@ namespace Site
                     Provincia provincia = new Provincia();
                     provincia = (Provincia)Session["FiltroProvinciaEntidadesSeleccionada"];
 
-                    FiltrarListadoEntidadesPorProvinciaSeleccionada(listaEntidades, provincia);
+                    // Without a locality the province alone filters the list again.
+                    listaEntidades = FiltrarListadoEntidadesPorProvinciaSeleccionada(listaEntidades, provincia);
+                    Session.Remove("FiltroLocalidadEntidadesSeleccionada");
+                    FiltrarListadoEntidadesPrincipal();
+                    ActualizarLabelFiltroUbicacionSeleccionada(provincia.Descripcion);
                 }
             }
         }

@@ -30,17 +30,19 @@ namespace Site
                 {
                     // The filtered list stored in session survives navigation between page links,
                     // so the IDP links keep paging through the last search instead of the full
-                    // list.
+                    // list. A first load without IDP drops it with its location filter.
                     if (Session["ListaMascotasFiltradaPerdidas"] == null)
                     {
                         Asignar_Listado_Paginacion(listaMascotas);
                         CargarValoresFiltros(listaMascotas);
                     }
-                    else if (TxtBuscar.Text == "" && ValidarFiltrosAplicados() == false)
+                    else if (TxtBuscar.Text == "" && ValidarFiltrosAplicados() == false && Request.QueryString["IDP"] == null)
                     {
                         Asignar_Listado_Paginacion(listaMascotas);
                         CargarValoresFiltros(listaMascotas);
                         Session.Remove("ListaMascotasFiltradaPerdidas");
+                        Session.Remove("FiltroProvinciaPerdidasSeleccionada");
+                        Session.Remove("FiltroLocalidadPerdidasSeleccionada");
                     }
                     else
                     {
@@ -199,11 +201,12 @@ namespace Site
                     strPaginacion += "<li class='page-item'><a href = 'Perdidas.aspx?IDP=" + Convert.ToString(page + 1) + "' class='page-link'>" + (page + 1) + "</a></li></div>";
                 }
 
-                // The last page shows a link to the page before it plus itself as current.
+                // The last page shows a link to the page before it plus itself as current, and
+                // closes the flex div.
                 if (page == objPageDS.PageCount)
                 {
                     strPaginacion += "<div><a href='Perdidas.aspx?IDP="+ Convert.ToString(page - 1) +"' class='page-link'>" + (page - 1) + "</a>";
-                    strPaginacion += "<span class='page-link actual-page'>" + page + "</span></div>";
+                    strPaginacion += "<span class='page-link actual-page'>" + page + "</span></div></div>";
                 }
             }
 
@@ -369,7 +372,7 @@ namespace Site
         }
         /// <summary>
         /// Towns are taken from the pets whose province description matches the chosen one, one
-        /// entry per matching pet.
+        /// entry per town.
         /// </summary>
         private void CargarDdlFiltroUbicacionLocalidades(Provincia provinciaSeleccionada, List<Mascota> listadoMascotasVisible)
         {
@@ -377,7 +380,7 @@ namespace Site
 
             foreach (var mascota in listadoMascotasVisible)
             {
-                if (mascota.Localidad.Municipio.Provincia.Descripcion == provinciaSeleccionada.Descripcion)
+                if (mascota.Localidad.Municipio.Provincia.Descripcion == provinciaSeleccionada.Descripcion && !localidadesUnicas.Any(l => l.ID == mascota.Localidad.ID))
                 {
                     localidadesUnicas.Add(mascota.Localidad);
                 }
@@ -560,14 +563,13 @@ namespace Site
         /// <summary>
         /// A pet matches when any single word appears inside any of its name, town, municipality,
         /// province, breed, species or sex, so words widen the result rather than narrow it.
-        /// Splitting on single spaces means two spaces in a row give an empty word, and an empty
-        /// word is contained in every text.
+        /// Empty words, from extra spaces, are dropped, so a text of only spaces finds nothing.
         /// </summary>
         private List<Mascota> FiltrarListadoMascotasPorBuscador (List<Mascota> listaMascotasSinFiltrar, string textoBusqueda)
         {
             List<Mascota> listaMascotasFiltradas = new List<Mascota>();
 
-            string[] palabrasBusquedaIngresada = textoBusqueda.Split(' ');
+            string[] palabrasBusquedaIngresada = textoBusqueda.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (var mascota in listaMascotasSinFiltrar)
             {
@@ -731,6 +733,8 @@ namespace Site
         private void MostrarTodasMascotas()
         {
             Session.Remove("ListaMascotasFiltradaPerdidas");
+            Session.Remove("FiltroProvinciaPerdidasSeleccionada");
+            Session.Remove("FiltroLocalidadPerdidasSeleccionada");
             ResetearFiltros();
             TxtBuscar.Text = "";
             // Reloaded here so the paging and the province dropdown below use the full list.
@@ -787,7 +791,8 @@ namespace Site
             return listadoMascotasFiltrado;
         }
         /// <summary>
-        /// The "Seleccionar..." entry has value "0", so choosing it does not apply a town.
+        /// The "Seleccionar..." entry has value "0", so choosing it drops the town and filters by the
+        /// province alone.
         /// </summary>
         protected void DdlFiltroLocalidad_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -817,7 +822,10 @@ namespace Site
                     Provincia provinciaSeleccionada = new Provincia();
                     provinciaSeleccionada = (Provincia)Session["FiltroProvinciaPerdidasSeleccionada"];
 
-                    FiltrarListadoMascotaPorProvinciaSeleccionada(listaMascotas, provinciaSeleccionada);
+                    listaMascotas = FiltrarListadoMascotaPorProvinciaSeleccionada(listaMascotas, provinciaSeleccionada);
+                    Session.Remove("FiltroLocalidadPerdidasSeleccionada");
+                    FiltrarListadoMascotasPrincipal();
+                    ActualizarLabelFiltroUbicacionSeleccionada(provinciaSeleccionada.Descripcion);
                 }
             }
 

@@ -42,23 +42,25 @@ namespace Site
                 try
                 {
                     // On a first GET there are three cases: no stored search, which shows
-                    // everything; a stored search with no text and no dropdown filter, where the
-                    // search is dropped and everything is shown; otherwise the stored filtered
-                    // list is shown again, for example when the pager links navigate between
-                    // pages.
+                    // everything; a stored search with no text, no dropdown filter and no page
+                    // number (IDP), where the search and its location filter are dropped and
+                    // everything is shown; otherwise the stored filtered list is shown again, for
+                    // example when the pager links navigate between pages.
                     if (Session["ListaMascotasFiltradaTransitos"] == null)
                     {
                         Asignar_Listado_Paginacion(listaMascotas);
                         CargarValoresFiltros(listaMascotas);
                     }
                     else
-                    if (TxtBuscar.Text == "" && !ValidarFiltrosAplicados())
+                    if (TxtBuscar.Text == "" && !ValidarFiltrosAplicados() && Request.QueryString["IDP"] == null)
                     {
                         Asignar_Listado_Paginacion(this.listaMascotas);
                         CargarValoresFiltros(listaMascotas);
                         // Removed after the binding so that VisibilidadLabelBusqueda, further
                         // down, shows no match count.
                         Session.Remove("ListaMascotasFiltradaTransitos");
+                        Session.Remove("FiltroProvinciaTransitosSeleccionada");
+                        Session.Remove("FiltroLocalidadTransitosSeleccionada");
                     }
                     else
                     {
@@ -224,12 +226,12 @@ namespace Site
                         strPaginacion += $"<li class='page-item'><a href = 'Transitos.aspx?IDP={Convert.ToString(currentPage + 1)}' class='page-link'>{currentPage + 1}</a></li></div>";
                     }
 
-                    // The last page shows a link to the previous page plus the current page. With
-                    // exactly two pages, page 2 takes only this branch.
+                    // The last page shows a link to the previous page plus the current page, and
+                    // closes the flex div. With exactly two pages, page 2 takes only this branch.
                     if (currentPage == pagedDataSource.PageCount)
                     {
                         strPaginacion += $"<div><a href='Transitos.aspx?IDP={Convert.ToString(currentPage - 1)}' class='page-link'>{currentPage - 1}</a>";
-                        strPaginacion += $"<span class='page-link actual-page'>{currentPage.ToString()}</span></div>";
+                        strPaginacion += $"<span class='page-link actual-page'>{currentPage.ToString()}</span></div></div>";
                     }
 
                 }
@@ -425,8 +427,7 @@ namespace Site
         }
         /// <summary>
         /// Fills the locality dropdown with the localities of the visible listings that belong to
-        /// the chosen province, matched by description. Localities are not deduplicated, so a
-        /// locality with two listings appears twice.
+        /// the chosen province, matched by description. Each locality is listed once.
         /// </summary>
         private void CargarDdlFiltroUbicacionLocalidades(Provincia provinciaSeleccionada, List<Mascota> listadoMascotasVisible)
         {
@@ -434,7 +435,7 @@ namespace Site
 
             foreach (Mascota mascota in listadoMascotasVisible)
             {
-                if (mascota.Localidad.Municipio.Provincia.Descripcion == provinciaSeleccionada.Descripcion)
+                if (mascota.Localidad.Municipio.Provincia.Descripcion == provinciaSeleccionada.Descripcion && !listadoLocalidadesActualizado.Any(l => l.ID == mascota.Localidad.ID))
                     listadoLocalidadesActualizado.Add(mascota.Localidad);
             }
 
@@ -621,14 +622,14 @@ namespace Site
 
         }
         /// <summary>
-        /// Splits on single spaces. A listing matches if any word appears inside any of the seven
-        /// fields; this is an OR across words. Each listing is added at most once, because of the
-        /// break.
+        /// Splits on spaces, dropping the empty words that extra spaces leave. A listing matches if
+        /// any word appears inside any of the seven fields; this is an OR across words. Each listing
+        /// is added at most once, because of the break.
         /// </summary>
         private List<Mascota> FiltrarListadoMascotasPorBuscador(List<Mascota> listaMascotasSinFiltrar, string textoBusqueda)
         {
             List<Mascota> listaMascotasFiltradas = new List<Mascota>();
-            string[] palabrasBusqueda = textoBusqueda.Split(' ');
+            string[] palabrasBusqueda = textoBusqueda.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (Mascota mascota in listaMascotasSinFiltrar)
             {
                 for (int i = 0; i < palabrasBusqueda.Length; i++)
@@ -761,12 +762,14 @@ namespace Site
         }
 
         /// <summary>
-        /// Order matters. The stored search is cleared first, the list is reloaded, and then the
-        /// province dropdown is rebuilt from that reloaded full list.
+        /// Order matters. The stored search and location filter are cleared first, the list is
+        /// reloaded, and then the province dropdown is rebuilt from that reloaded full list.
         /// </summary>
         private void MostrarTodasMascotas()
         {
             Session.Remove("ListaMascotasFiltradaTransitos");
+            Session.Remove("FiltroProvinciaTransitosSeleccionada");
+            Session.Remove("FiltroLocalidadTransitosSeleccionada");
             ResetearFiltros();
             TxtBuscar.Text = "";
             Cargar_Listado_Mascotas();
@@ -852,7 +855,11 @@ namespace Site
                 {
                     Provincia provinciaSeleccionada = new Provincia();
                     provinciaSeleccionada = (Provincia)Session["FiltroProvinciaTransitosSeleccionada"];
-                    FiltrarListadoMascotaPorProvinciaSeleccionada(listaMascotas, provinciaSeleccionada);
+                    // Without a locality the province alone filters the list again.
+                    listaMascotas = FiltrarListadoMascotaPorProvinciaSeleccionada(listaMascotas, provinciaSeleccionada);
+                    Session.Remove("FiltroLocalidadTransitosSeleccionada");
+                    FiltrarListadoMascotasPrincipal();
+                    ActualizarLabelFiltroUbicacionSeleccionada(provinciaSeleccionada.Descripcion);
                 }
 
             }

@@ -58,6 +58,19 @@ namespace Site.Tests
         }
 
         [Fact]
+        public void Buscar_LosEnlacesDePaginaRecorrenLosResultados()
+        {
+            string n = Unico();
+            for (int i = 0; i < 16; i++) CrearEntidad(n + i.ToString("00"));
+            var sitio = new Sitio();
+            sitio.Get("Comunidad.aspx");
+            sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n });
+            sitio.Get("Comunidad.aspx?IDP=2&PageSize=15");
+            Assert.Equal("Se han encontrado 16 coincidencias con su búsqueda.", sitio.Texto("LblResultadosBusqueda"));
+            Assert.Equal(new[] { n + "15" }, Nombres(sitio));
+        }
+
+        [Fact]
         public void Ubicacion_ProvinciaLuegoLocalidadYVolver()
         {
             string n = Unico();
@@ -73,6 +86,20 @@ namespace Site.Tests
             Assert.Equal(new[] { n + "Palermo" }, Nombres(sitio));
             sitio.PostBack("BtnMostrarDesplegableProvincias");
             Assert.Equal(new[] { n + "Bernal", n + "Palermo" }, Nombres(sitio).OrderBy(x => x));
+
+            // A locality that leaves no match with the text stays chosen; going back to "Seleccionar..."
+            // filters by the province alone again.
+            sitio.Elegir("DdlFiltroProvincia", "CABA");
+            sitio.PostBack(null, new() { ["TxtBuscar"] = n + "Nada", ["DdlFiltroLocalidad"] = sitio.ValorOpcion("DdlFiltroLocalidad", "Palermo") }, eventTarget: "DdlFiltroLocalidad");
+            Assert.Equal("Palermo, CABA", sitio.Texto("LblUbicacionSeleccionada"));
+            sitio.PostBack(null, new() { ["TxtBuscar"] = n, ["DdlFiltroLocalidad"] = "0" }, eventTarget: "DdlFiltroLocalidad");
+            Assert.Equal("CABA", sitio.Texto("LblUbicacionSeleccionada"));
+            Assert.Equal(new[] { n + "Palermo" }, Nombres(sitio));
+
+            // "Mostrar todas" also drops the province, so a later search covers every province.
+            sitio.PostBack("BtnMostrarTodas");
+            sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n + "Bernal" });
+            Assert.Equal(new[] { n + "Bernal" }, Nombres(sitio));
         }
     }
 

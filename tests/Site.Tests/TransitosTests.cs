@@ -101,25 +101,59 @@ namespace Site.Tests
             Assert.Equal((int)System.Math.Min(15, Activas(2)), Nombres(sitio).Length);
         }
 
-        [Fact]
-        public void Ubicacion_ProvinciaLuegoLocalidadYVolver()
+        [Theory]
+        [InlineData("Transitos.aspx", 2)]
+        [InlineData("Perdidas.aspx", 3)]
+        public void Buscar_LosEnlacesDePaginaRecorrenLosResultados_YLosEspaciosDeMasNoTraenTodo(string pagina, int seccion)
         {
             string n = Unico();
-            CrearMascota(n + "Palermo", localidad: 1);
-            CrearMascota(n + "Bernal", localidad: 8);
+            for (int i = 0; i < 16; i++) CrearMascota(n + i.ToString("00"), seccion);
+            CrearMascota(Unico(), seccion);
             var sitio = new Sitio();
-            sitio.Get("Transitos.aspx");
+            sitio.Get(pagina);
+            sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n + "  " });
+            Assert.Equal("Se han encontrado 16 coincidencias con su búsqueda.", sitio.Texto("LblResultadosBusqueda"));
+            sitio.Get(pagina + "?IDP=2");
+            Assert.Equal("Se han encontrado 16 coincidencias con su búsqueda.", sitio.Texto("LblResultadosBusqueda"));
+            Assert.StartsWith(n, Assert.Single(Nombres(sitio)));
+        }
+
+        [Theory]
+        [InlineData("Transitos.aspx", 2)]
+        [InlineData("Perdidas.aspx", 3)]
+        public void Ubicacion_ProvinciaLuegoLocalidadYVolver(string pagina, int seccion)
+        {
+            string n = Unico();
+            CrearMascota(n + "Palermo", seccion, localidad: 1);
+            CrearMascota(n + "Bernal", seccion, localidad: 8);
+            CrearMascota(n + "Tolosa", seccion, localidad: 7);
+            var sitio = new Sitio();
+            sitio.Get(pagina);
             sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n });
             sitio.Elegir("DdlFiltroProvincia", "Buenos Aires");
-            Assert.Equal(new[] { n + "Bernal" }, Nombres(sitio));
+            Assert.Equal(new[] { n + "Bernal", n + "Tolosa" }, Nombres(sitio).OrderBy(x => x));
             Assert.Equal("Buenos Aires", sitio.Texto("LblUbicacionSeleccionada"));
             Assert.Contains("Bernal", sitio.Opciones("DdlFiltroLocalidad"));
             sitio.Elegir("DdlFiltroLocalidad", "Bernal");
             Assert.Equal(new[] { n + "Bernal" }, Nombres(sitio));
             Assert.Equal("Bernal, Buenos Aires", sitio.Texto("LblUbicacionSeleccionada"));
             sitio.PostBack("BtnMostrarDesplegableProvincias");
-            Assert.Equal(new[] { n + "Bernal", n + "Palermo" }, Nombres(sitio).OrderBy(x => x));
+            Assert.Equal(new[] { n + "Bernal", n + "Palermo", n + "Tolosa" }, Nombres(sitio).OrderBy(x => x));
             Assert.Equal(new[] { "Seleccionar...", "Buenos Aires", "CABA" }, sitio.Opciones("DdlFiltroProvincia"));
+
+            // A locality that leaves no match with the text stays chosen; going back to "Seleccionar..."
+            // filters by the province alone again.
+            sitio.Elegir("DdlFiltroProvincia", "Buenos Aires");
+            sitio.PostBack(null, new() { ["TxtBuscar"] = n + "Bernal", ["DdlFiltroLocalidad"] = sitio.ValorOpcion("DdlFiltroLocalidad", "Tolosa") }, eventTarget: "DdlFiltroLocalidad");
+            Assert.Equal("Tolosa, Buenos Aires", sitio.Texto("LblUbicacionSeleccionada"));
+            sitio.Elegir("DdlFiltroLocalidad", "Seleccionar...");
+            Assert.Equal(new[] { n + "Bernal" }, Nombres(sitio));
+            Assert.Equal("Buenos Aires", sitio.Texto("LblUbicacionSeleccionada"));
+
+            // "Mostrar todas" also drops the province, so a later search covers every province.
+            sitio.PostBack("BtnMostrarTodas");
+            sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n + "Palermo" });
+            Assert.Equal(new[] { n + "Palermo" }, Nombres(sitio));
         }
     }
 
@@ -133,7 +167,7 @@ namespace Site.Tests
             TransitosTests.CrearMascota(n + "Otra", seccion: 3);
             TransitosTests.CrearMascota(n + "Transito", seccion: 2);
             var sitio = new Sitio();
-            sitio.Get("Perdidas.aspx?IDP=2");
+            sitio.Get($"Perdidas.aspx?IDP={(TransitosTests.Activas(3) + 14) / 15 + 1}");
             Assert.EndsWith("Perdidas.aspx?IDP=1", sitio.Direccion);
             Assert.Contains(n + "Perdida<", sitio.Html);
             Assert.DoesNotContain(n + "Transito<", sitio.Html);
