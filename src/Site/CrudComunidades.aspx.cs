@@ -16,6 +16,8 @@ namespace Site
         Entidad_Donaciones entidad = new Entidad_Donaciones();
         Entidad_DonacionesDB entidadDB = new Entidad_DonacionesDB();
         UbicacionDB ubicacionDB = new UbicacionDB();
+        // Extensiones de imagen aceptadas para la entidad
+        string[] extensions = { ".jpg", ".jpeg", ".png", ".webp" };
         protected void Page_Load(object sender, EventArgs e)
         {
             // Si no esta logueado, redirije al inicio
@@ -251,7 +253,6 @@ namespace Site
                 string prefijo = "imagen_" + entidad.ID.ToString(); ;
 
                 // Eliminar archivos anteriores con cualquier extensión
-                string[] extensions = { ".jpg", ".jpeg", ".png", ".webp" }; // Extensiones a revisar
 
                 // Rechazar archivos que no sean imágenes
                 if (!extensions.Contains(extension))
@@ -318,7 +319,7 @@ namespace Site
                 if (ValidarCamposObligatorios())
                 {
                     // Rechazar archivos que no sean imágenes antes de insertar la entidad
-                    if (FileUploadImagen.HasFile && !new[] { ".jpg", ".jpeg", ".png", ".webp" }.Contains(Path.GetExtension(FileUploadImagen.PostedFile.FileName).ToLower()))
+                    if (FileUploadImagen.HasFile && !extensions.Contains(Path.GetExtension(FileUploadImagen.PostedFile.FileName).ToLower()))
                     {
                         hfWarning.Value = "No se pudo cargar la imagen. Asegúrese de seleccionar una imagen válida.";
                         return;
