@@ -567,7 +567,6 @@ namespace Site
                     provincia = (Provincia)Session["FiltroProvinciaEntidadesSeleccionada"];
 
                     // Without a locality the province alone filters the list again.
-                    listaEntidades = FiltrarListadoEntidadesPorProvinciaSeleccionada(listaEntidades, provincia);
                     Session.Remove("FiltroLocalidadEntidadesSeleccionada");
                     FiltrarListadoEntidadesPrincipal();
                     ActualizarLabelFiltroUbicacionSeleccionada(provincia.Descripcion);

@@ -822,7 +822,7 @@ namespace Site
                     Provincia provinciaSeleccionada = new Provincia();
                     provinciaSeleccionada = (Provincia)Session["FiltroProvinciaPerdidasSeleccionada"];
 
-                    listaMascotas = FiltrarListadoMascotaPorProvinciaSeleccionada(listaMascotas, provinciaSeleccionada);
+                    // Without a locality the province alone filters the list again.
                     Session.Remove("FiltroLocalidadPerdidasSeleccionada");
                     FiltrarListadoMascotasPrincipal();
                     ActualizarLabelFiltroUbicacionSeleccionada(provinciaSeleccionada.Descripcion);

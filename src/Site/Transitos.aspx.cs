@@ -856,7 +856,6 @@ namespace Site
                     Provincia provinciaSeleccionada = new Provincia();
                     provinciaSeleccionada = (Provincia)Session["FiltroProvinciaTransitosSeleccionada"];
                     // Without a locality the province alone filters the list again.
-                    listaMascotas = FiltrarListadoMascotaPorProvinciaSeleccionada(listaMascotas, provinciaSeleccionada);
                     Session.Remove("FiltroLocalidadTransitosSeleccionada");
                     FiltrarListadoMascotasPrincipal();
                     ActualizarLabelFiltroUbicacionSeleccionada(provinciaSeleccionada.Descripcion);
