@@ -272,7 +272,7 @@ namespace Site
             string itemSeleccionado = DdlEspecies.SelectedItem.ToString();
             LimpiarDropDownList(DdlEspecies);
 
-            var especiesUnicas = Enumerable.OrderBy(Enumerable.Distinct(Enumerable.Select(listaMascotasRecibida, mascota => mascota.Especie.Descripcion.ToString())), especie => especie).ToList();
+            var especiesUnicas = listaMascotasRecibida.Select(mascota => mascota.Especie.Descripcion).Distinct().OrderBy(especie => especie).ToList();
 
             DdlEspecies.DataSource = especiesUnicas;
             DdlEspecies.DataBind();
@@ -283,7 +283,7 @@ namespace Site
             string itemSeleccionado = DdlSexos.SelectedItem.ToString();
             LimpiarDropDownList(DdlSexos);
 
-            var sexosUnicos = Enumerable.OrderBy(Enumerable.Distinct(Enumerable.Select(listaMascotasRecibida, mascota => mascota.Sexo.Descripcion.ToString())), sexo => sexo).ToList();
+            var sexosUnicos = listaMascotasRecibida.Select(mascota => mascota.Sexo.Descripcion).Distinct().OrderBy(sexo => sexo).ToList();
 
             DdlSexos.DataSource = sexosUnicos;
             DdlSexos.DataBind();
@@ -296,7 +296,7 @@ namespace Site
 
             // Ages are ordered by their Orden value, not alphabetically; the second Distinct
             // merges ages that share a description but are separate objects.
-            var edadesUnicas = Enumerable.ToList(Enumerable.Distinct(Enumerable.Select(Enumerable.OrderBy(Enumerable.Distinct(Enumerable.Select(listaMascotasRecibida, mascota => mascota.Edad)), edad => edad.Orden), edad => edad.Descripcion.ToString())));
+            var edadesUnicas = listaMascotasRecibida.Select(mascota => mascota.Edad).Distinct().OrderBy(edad => edad.Orden).Select(edad => edad.Descripcion).Distinct().ToList();
 
             DdlEdades.DataSource = edadesUnicas;
             DdlEdades.DataBind();
@@ -361,7 +361,7 @@ namespace Site
         /// </summary>
         private void CargarDdlFiltroUbicacionProvincias(List<Mascota> listaMascotas)
         {
-            var provinciasUnicas = Enumerable.ToList(Enumerable.OrderBy(   Enumerable.Select(Enumerable.GroupBy(Enumerable.Select(listaMascotas, m => m.Localidad.Municipio.Provincia), p => p.ID), g => Enumerable.First(g)),p => p.Descripcion));
+            var provinciasUnicas = listaMascotas.Select(m => m.Localidad.Municipio.Provincia).GroupBy(p => p.ID).Select(g => g.First()).OrderBy(p => p.Descripcion).ToList();
 
             DdlFiltroProvincia.DataSource = provinciasUnicas;
             DdlFiltroProvincia.DataTextField = "Descripcion";
