@@ -23,8 +23,8 @@ namespace Site
             // Si no esta logueado, redirije al inicio
             if (Session["Login"] != null && Session["Usuario"] != null)
             {
-                Usuario aux = (Usuario)Session["Usuario"];
-                if (aux.ID != "100000000000000000001")
+                Usuario usuario = (Usuario)Session["Usuario"];
+                if (usuario.ID != "100000000000000000001")
                 {
                     Session["MensajeRechazo"] = true;
                     Response.Redirect("Inicio.aspx");

@@ -844,10 +844,10 @@ namespace Site
             {
                 if (item.Selected)
                 {
-                    Comportamiento_Mascota vacuna = new Dominio.Comportamiento_Mascota();
-                    vacuna.ID = Convert.ToInt64(item.Value.Split('|')[0]);
-                    vacuna.Descripcion = item.Text;
-                    mascota.Comportamientos.Add(vacuna);
+                    Comportamiento_Mascota comportamiento = new Dominio.Comportamiento_Mascota();
+                    comportamiento.ID = Convert.ToInt64(item.Value.Split('|')[0]);
+                    comportamiento.Descripcion = item.Text;
+                    mascota.Comportamientos.Add(comportamiento);
                 }
             }
         }

@@ -11,7 +11,7 @@ namespace Site
     public partial class Perdidas : Page
     {
         MascotaDB mascotaDB = new MascotaDB();
-        Tamaño_MascotaDB Tamaño_MascotaDB = new Tamaño_MascotaDB();
+        Tamaño_MascotaDB tamaño_MascotaDB = new Tamaño_MascotaDB();
         List<Mascota> listaMascotas = new List<Mascota>();
 
         string strPaginacion = string.Empty;
@@ -312,7 +312,7 @@ namespace Site
             LimpiarDropDownList(DdlTamaños);
 
             List<Tamaño_Mascota> tamañosUnicos = new List<Tamaño_Mascota>();
-            List<Tamaño_Mascota> listaTamaños = Tamaño_MascotaDB.ListarActivos();
+            List<Tamaño_Mascota> listaTamaños = tamaño_MascotaDB.ListarActivos();
 
             foreach (var tamaño in listaTamaños)
             {

@@ -18,7 +18,7 @@ namespace Site
         /// Forms builds a new page instance each time.
         /// </summary>
         private MascotaDB mascotaDB = new MascotaDB();
-        private Tamaño_MascotaDB Tamaño_MascotaDB = new Tamaño_MascotaDB();
+        private Tamaño_MascotaDB tamaño_MascotaDB = new Tamaño_MascotaDB();
         /// <summary>
         /// Holds the active "Tránsitos" listings. Page_Load reloads it on every request, postbacks
         /// included, so each event handler starts from current data. The location filters may later
@@ -64,9 +64,9 @@ namespace Site
                     }
                     else
                     {
-                        List<Mascota> listadoMascotaa_Mostrar = (List<Mascota>)Session["ListaMascotasFiltradaTransitos"];
-                        Asignar_Listado_Paginacion(listadoMascotaa_Mostrar);
-                        CargarValoresFiltros(listadoMascotaa_Mostrar);
+                        List<Mascota> listadoMascotas_Mostrar = (List<Mascota>)Session["ListaMascotasFiltradaTransitos"];
+                        Asignar_Listado_Paginacion(listadoMascotas_Mostrar);
+                        CargarValoresFiltros(listadoMascotas_Mostrar);
                     }
 
                 }
@@ -105,9 +105,9 @@ namespace Site
             else
             {
                 // Counts the whole stored result, not the fifteen items on the current page.
-                int cantidadRproductosEncotrados = ((List<Mascota>)Session["ListaMascotasFiltradaTransitos"]).Count;
-                LblResultadosBusqueda.Text = $"Se han encontrado {cantidadRproductosEncotrados} coincidencias con su búsqueda.";
-                if (cantidadRproductosEncotrados == 1)
+                int cantidadMascotasEncontradas = ((List<Mascota>)Session["ListaMascotasFiltradaTransitos"]).Count;
+                LblResultadosBusqueda.Text = $"Se han encontrado {cantidadMascotasEncontradas} coincidencias con su búsqueda.";
+                if (cantidadMascotasEncontradas == 1)
                     LblResultadosBusqueda.Text = $"Se ha encontrado 1 coincidencia con su búsqueda.";
             }
         }
@@ -361,11 +361,11 @@ namespace Site
             string itemSeleccionado = DdlTamaños.SelectedItem.ToString();
             LimpiarDropDownList(DdlTamaños);
 
-            List<Tamaño_Mascota> TodosTamaños = Tamaño_MascotaDB.ListarActivos();
+            List<Tamaño_Mascota> todosTamaños = tamaño_MascotaDB.ListarActivos();
 
             List<Tamaño_Mascota> listaDistinctTamaños = new List<Tamaño_Mascota>();
 
-            foreach (Tamaño_Mascota tamaño in TodosTamaños)
+            foreach (Tamaño_Mascota tamaño in todosTamaños)
             {
                 foreach (Mascota mascota in listaMascotasRecibida)
                 {
@@ -378,16 +378,16 @@ namespace Site
                             // added.
                             break;
                         }
-                        bool tamañoYaIgregado = false;
+                        bool tamañoYaAgregado = false;
                         foreach (Tamaño_Mascota t in listaDistinctTamaños)
                         {
                             if (tamaño.ID == t.ID)
                             {
-                                tamañoYaIgregado = true;
+                                tamañoYaAgregado = true;
                                 break;
                             }
                         }
-                        if (!tamañoYaIgregado)
+                        if (!tamañoYaAgregado)
                         {
                             listaDistinctTamaños.Add(tamaño);
                             break;
