@@ -403,8 +403,7 @@ namespace Site
             }
             catch
             {
-                string mensaje = "No se pudo realizar la búsqueda, reintente en unos minutos.";
-                hfError.Value = mensaje;
+                hfError.Value = "No se pudo realizar la búsqueda, reintente en unos minutos.";
             }
             VisibilidadLabelBusqueda();
         }
@@ -563,8 +562,7 @@ namespace Site
             {
                 if (Session["FiltroProvinciaEntidadesSeleccionada"] != null)
                 {
-                    Provincia provincia = new Provincia();
-                    provincia = (Provincia)Session["FiltroProvinciaEntidadesSeleccionada"];
+                    Provincia provincia = (Provincia)Session["FiltroProvinciaEntidadesSeleccionada"];
 
                     // Without a locality the province alone filters the list again.
                     Session.Remove("FiltroLocalidadEntidadesSeleccionada");

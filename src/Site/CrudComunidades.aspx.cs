@@ -51,8 +51,6 @@ namespace Site
             if (Session["MensajeExito"] != null)
             {
                 hfSuccess.Value = Session["MensajeExito"].ToString();
-                string accion = Session["AccionRealizada"]?.ToString();  // Usar '?.' para evitar null
-
                 // Limpiar campos
                 ResetearCampos();
                 CargarDesplegableEntidades();
@@ -227,8 +225,6 @@ namespace Site
             {
                 DdlEstado.SelectedValue = "0";
             }
-
-            return;
         }
         private void CargarEntidadConCampos()
         {
@@ -240,7 +236,7 @@ namespace Site
             entidad.Contacto.Contacto_2 = TxtContacto2.Text;
             entidad.Contacto.Contacto_3 = TxtContacto3.Text;
             entidad.Contacto.Contacto_4 = TxtContacto4.Text;
-            entidad.Estado = (DdlEstado.SelectedValue == "1") ? true : false;
+            entidad.Estado = DdlEstado.SelectedValue == "1";
             // Las imágenes se agregan al objeto entidad con 'CargarLinkImagenEnEntidad()'
         }
         private bool CargarLinkImagenEnEntidad()
@@ -250,7 +246,7 @@ namespace Site
                 // Guardar la imagen en el servidor
                 string extension = Path.GetExtension(Path.GetFileName(FileUploadImagen.PostedFile.FileName)).ToLower(); // Obtiene la extensión de archivo (si agrega algo o nada no importa) y la convierte a minúsculas
                 string folderPath = Server.MapPath("~/Multimedia/Comunidad/EntitiesData/");
-                string prefijo = "imagen_" + entidad.ID.ToString(); ;
+                string prefijo = "imagen_" + entidad.ID.ToString();
 
                 // Eliminar archivos anteriores con cualquier extensión
 

@@ -448,8 +448,7 @@ namespace Site
         //SP COMPORTAMIENTO
         private void CargarOpcionesCheckboxComportamientos()
         {
-            List<Dominio.Comportamiento_Mascota> comportamientos = new List<Dominio.Comportamiento_Mascota>();
-            comportamientos = comportamientoDB.ListarActivos();
+            List<Dominio.Comportamiento_Mascota> comportamientos = comportamientoDB.ListarActivos();
             if (comportamientos.Count > 0)
             {
                 // Crear una nueva lista a partir de la consulta LINQ
@@ -542,8 +541,7 @@ namespace Site
         //SP VACUNA
         private void CargarOpcionesCheckboxVacunacion()
         {
-            List<Dominio.Vacuna_Mascota> vacunas = new List<Dominio.Vacuna_Mascota>();
-            vacunas = vacunaMascotaDB.ListarPetVaccines();
+            List<Dominio.Vacuna_Mascota> vacunas = vacunaMascotaDB.ListarPetVaccines();
             if (vacunas.Count > 0)
             {
                 var listaVacunas = vacunas.Select(v => new { Descripcion = v.Descripcion, Value = $"{v.ID}|{v.Especie_Mascota.Descripcion}" }).ToList();
@@ -817,7 +815,7 @@ namespace Site
             {
                 mascota.ID = Convert.ToInt64(hfIdMascota.Value);
             }
-            mascota.Seccion.ID = Convert.ToInt32(DdlSeccionPublicar.SelectedValue.ToString());
+            mascota.Seccion.ID = Convert.ToInt32(DdlSeccionPublicar.SelectedValue);
             mascota.Seccion.Descripcion = DdlSeccionPublicar.SelectedItem.ToString();
             mascota.Nombre = TxtNombre.Text;
             mascota.Sexo.ID = Convert.ToInt64(DdlSexo.SelectedValue);
@@ -1567,8 +1565,7 @@ namespace Site
         }
         private void CargarCamposUsuarioLogueado()
         {
-            Dominio.Usuario usuario = new Dominio.Usuario();
-            usuario = (Dominio.Usuario)Session["Usuario"];
+            Dominio.Usuario usuario = (Dominio.Usuario)Session["Usuario"];
             LblNombreUsuario.Text = usuario.Nombre;
         }
 
@@ -1591,7 +1588,7 @@ namespace Site
         private void AgregarSessionUsuario(Google.Apis.Auth.GoogleJsonWebSignature.Payload payload)
         {
             //Agrego usuario a la Session y a la BD
-            Usuario usuario = new Usuario(payload.Subject.ToString(), payload.Email, payload.GivenName, payload.FamilyName, DescargarImagenUsuario(payload.Picture, payload.Email), true);
+            Usuario usuario = new Usuario(payload.Subject, payload.Email, payload.GivenName, payload.FamilyName, DescargarImagenUsuario(payload.Picture, payload.Email), true);
             //Verifico si existe el usuario
             if (usuarioDB.VerificarExistencia(usuario))
             {
@@ -1628,8 +1625,7 @@ namespace Site
                         mail.MailBodyIsHtml(true);
                         string mailTo = usuario.Email;
                         string subject = "Te damos la bienvenida a Huellas Conectadas 🐾🧡";
-                        string mailBody = "";
-                        mailBody = ArmarCuerpoMailBienvenidaUsuarioNuevo(mailBody, usuario);
+                        string mailBody = ArmarCuerpoMailBienvenidaUsuarioNuevo("", usuario);
                         if (mailTo != "" && subject != "" && mailBody != "")
                         {
                             mail.armarCorreo(mailTo, subject, mailBody);
@@ -2065,9 +2061,8 @@ namespace Site
                 {
                     if (((List<Dominio.Mascota>)RepeaterMascotas.DataSource).Count > 0)
                     {
-                        List<Dominio.Mascota> lista = new List<Dominio.Mascota>();
+                        List<Dominio.Mascota> lista = (List<Dominio.Mascota>)RepeaterMascotas.DataSource;
                         List<Dominio.Mascota> listaFiltrada = new List<Dominio.Mascota>();
-                        lista = (List<Dominio.Mascota>)RepeaterMascotas.DataSource;
                         // Dividimos el string en palabras clave
                         var palabrasClave = ReplaceSpecialCharacters(buscar).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 

@@ -650,9 +650,7 @@ namespace Site
 
                 if (edad != "")
                 {
-                    string edadMascotaEvaluada = mascota.Edad.Descripcion;
-
-                    if (edad == edadMascotaEvaluada)
+                    if (edad == mascota.Edad.Descripcion)
                     {
                         resultadoEdad = true;
                     }
@@ -819,8 +817,7 @@ namespace Site
             {
                 if (Session["FiltroProvinciaPerdidasSeleccionada"] != null)
                 {
-                    Provincia provinciaSeleccionada = new Provincia();
-                    provinciaSeleccionada = (Provincia)Session["FiltroProvinciaPerdidasSeleccionada"];
+                    Provincia provinciaSeleccionada = (Provincia)Session["FiltroProvinciaPerdidasSeleccionada"];
 
                     // Without a locality the province alone filters the list again.
                     Session.Remove("FiltroLocalidadPerdidasSeleccionada");

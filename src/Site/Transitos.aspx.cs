@@ -302,7 +302,7 @@ namespace Site
             LimpiarDropDownList(DdlEspecies);
 
             List<string> listadoEspecies = listaMascotasRecibida
-                .Select(mascota => mascota.Especie.Descripcion.ToString())
+                .Select(mascota => mascota.Especie.Descripcion)
                 .Distinct()
                 .OrderBy(especie => especie)
                 .ToList();
@@ -319,7 +319,7 @@ namespace Site
             LimpiarDropDownList(DdlSexos);
 
             List<string> listadoSexos = listaMascotasRecibida
-                .Select(mascota => mascota.Sexo.Descripcion.ToString())
+                .Select(mascota => mascota.Sexo.Descripcion)
                 .Distinct()
                 .OrderBy(sexo => sexo)
                 .ToList();
@@ -341,7 +341,7 @@ namespace Site
                 .Select(mascota => mascota.Edad)
                 .Distinct()
                 .OrderBy(edad => edad.Orden)
-                .Select(edad => edad.Descripcion.ToString())
+                .Select(edad => edad.Descripcion)
                 .Distinct()
                 .ToList();
 
@@ -853,8 +853,7 @@ namespace Site
             {
                 if (Session["FiltroProvinciaTransitosSeleccionada"] != null)
                 {
-                    Provincia provinciaSeleccionada = new Provincia();
-                    provinciaSeleccionada = (Provincia)Session["FiltroProvinciaTransitosSeleccionada"];
+                    Provincia provinciaSeleccionada = (Provincia)Session["FiltroProvinciaTransitosSeleccionada"];
                     // Without a locality the province alone filters the list again.
                     Session.Remove("FiltroLocalidadTransitosSeleccionada");
                     FiltrarListadoMascotasPrincipal();
