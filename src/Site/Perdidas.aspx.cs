@@ -892,9 +892,11 @@ namespace Site
             }
             else
             {
+                Session.Remove("ListaMascotasFiltradaPerdidas");
                 Cargar_Listado_Mascotas();
                 Asignar_Listado_Paginacion(listaMascotas);
                 CargarValoresFiltros(listaMascotas);
+                VisibilidadLabelBusqueda();
             }
         }
         /// <summary>

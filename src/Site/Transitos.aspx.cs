@@ -923,9 +923,11 @@ namespace Site
                 FiltrarListadoMascotasPrincipal();
             else
             {
+                Session.Remove("ListaMascotasFiltradaTransitos");
                 Cargar_Listado_Mascotas();
                 Asignar_Listado_Paginacion(listaMascotas);
                 CargarValoresFiltros(listaMascotas);
+                VisibilidadLabelBusqueda();
             }
         }
 

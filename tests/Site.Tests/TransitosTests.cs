@@ -155,6 +155,24 @@ namespace Site.Tests
             sitio.PostBack("BtnBuscar", new() { ["TxtBuscar"] = n + "Palermo" });
             Assert.Equal(new[] { n + "Palermo" }, Nombres(sitio));
         }
+
+        [Theory]
+        [InlineData("Transitos.aspx", 2)]
+        [InlineData("Perdidas.aspx", 3)]
+        public void LimpiarFiltros_SinBusquedaNiProvincia_LaProvinciaSiguienteFiltraElListadoCompleto(string pagina, int seccion)
+        {
+            string n = Unico();
+            CrearMascota(n + "Palermo", seccion, especie: 2, tamaño: 1, localidad: 1);
+            CrearMascota(n + "Cordoba", seccion, tamaño: 3, localidad: 12);
+            var sitio = new Sitio();
+            sitio.Get(pagina);
+            sitio.PostBack("BtnFiltrar", new() { ["DdlTamaños"] = "Pequeño" });
+            sitio.PostBack("BtnLimpiarFiltros");
+            Assert.Equal("", sitio.Texto("LblResultadosBusqueda"));
+            sitio.Elegir("DdlFiltroProvincia", "Córdoba");
+            Assert.Contains(n + "Cordoba", Nombres(sitio));
+            Assert.Equal("Córdoba", sitio.Texto("LblUbicacionSeleccionada"));
+        }
     }
 
     public class PerdidasTests
