@@ -896,7 +896,7 @@ namespace Site
                 Cargar_Listado_Mascotas();
                 Asignar_Listado_Paginacion(listaMascotas);
                 CargarValoresFiltros(listaMascotas);
-                VisibilidadLabelBusqueda();
+                LblResultadosBusqueda.Text = "";
             }
         }
         /// <summary>
